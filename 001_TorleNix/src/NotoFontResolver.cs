@@ -1,0 +1,69 @@
+using System;
+using System.IO;
+using PdfSharp.Fonts;
+
+namespace TorleNix;
+
+internal sealed class NotoFontResolver : IFontResolver, IFontResolverMarker
+{
+    private static readonly object Sync = new();
+    private static bool _installed;
+    /// <summary>
+    /// Each font file is read on first use and then kept in memory.
+    /// </summary>
+    private static readonly Lazy<byte[]> Regular = new(() => ReadFont("NotoSansSC-Regular.ttf"));
+    private static readonly Lazy<byte[]> Bold = new(() => ReadFont("NotoSansSC-Bold.ttf"));
+    private static readonly Lazy<byte[]> EuropeanRegular = new(() => ReadFont("NotoSans-Regular.ttf"));
+    private static readonly Lazy<byte[]> EuropeanBold = new(() => ReadFont("NotoSans-Bold.ttf"));
+
+    public static void Install()
+    {
+        // The lock makes sure the global resolver is only assigned once, even when called from
+        // several threads.
+        lock (Sync)
+        {
+            if (_installed)
+            {
+                return;
+            }
+
+            GlobalFontSettings.FontResolver = new NotoFontResolver();
+            _installed = true;
+        }
+    }
+
+    public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
+    {
+        if (familyName.Equals("Noto Sans SC", StringComparison.OrdinalIgnoreCase))
+        {
+            // Bold picks a separate file, while italic is only passed on as a flag so PDFsharp can
+            // simulate it.
+            return new FontResolverInfo(bold ? "noto-sc-bold" : "noto-sc-regular", false, italic);
+        }
+
+        if (familyName.Equals("Noto Sans", StringComparison.OrdinalIgnoreCase))
+        {
+            return new FontResolverInfo(bold ? "noto-eu-bold" : "noto-eu-regular", false, italic);
+        }
+
+        // Any other family is passed to the platform resolver, so fonts not bundled here still
+        // resolve from the system.
+        return PlatformFontResolver.ResolveTypeface(familyName, bold, italic);
+    }
+
+    /// <summary>
+    /// These face names must match the ones returned by ResolveTypeface exactly; an unknown name
+    /// yields null.
+    /// </summary>
+    public byte[]? GetFont(string faceName) => faceName switch
+    {
+        "noto-sc-regular" => Regular.Value,
+        "noto-sc-bold" => Bold.Value,
+        "noto-eu-regular" => EuropeanRegular.Value,
+        "noto-eu-bold" => EuropeanBold.Value,
+        _ => null
+    };
+
+    private static byte[] ReadFont(string fileName) =>
+        File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Fonts", fileName));
+}
