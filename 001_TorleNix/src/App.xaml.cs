@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Windows;
+using ElriVio;
 
 namespace TorleNix;
 
@@ -41,7 +42,7 @@ public partial class App : Application
         {
             // Until the disclaimer is accepted, the window is the only reachable surface and
             // closing it exits the process.
-            if (new DisclaimerWindow(required: true).ShowDialog() != true)
+            if (new DisclaimerWindow(requireAcceptance: true).ShowDialog() != true)
             {
                 Shutdown();
                 return;

@@ -9,9 +9,9 @@ public enum RemoteSupportStatus
 
 public enum VatCorrectionKind
 {
-    RepeatedPrefix=0,
-    Separators=1,
-    NationalNormalization=2,
+    RepeatedCountryPrefix=0,
+    ValidatedSeparatorRemoval=1,
+    LeadingZeroRestoration=2,
 }
 
 public enum ViesDecision

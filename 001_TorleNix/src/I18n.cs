@@ -110,6 +110,8 @@ public static class I18n
         ["licenseFailureInvalidLicenseId"] = ("Identificativo della licenza non valido.", "许可证编号无效。"),
         ["licenseFailureExpired"] = ("Licenza scaduta.", "许可证已过期。"),
         ["licenseFailureDeniedByKeygen"] = ("La licenza risulta rifiutata da Keygen. Verifica il rinnovo o contatta BradeTor.", "Keygen 已拒绝该许可证。请检查续订或联系 BradeTor。"),
+        ["licenseFailureBaseExpired"] = ("La licenza base incorporata è scaduta il 31/01/2027. Attiva una licenza annuale per continuare.", "内置基础许可已于 2027 年 1 月 31 日到期。请激活年度许可证以继续使用。"),
+        ["licenseFailureValidationUnavailable"] = ("Impossibile verificare la licenza in questo momento. Riprova più tardi oppure usa il codice di emergenza rilasciato dallo Studio.", "暂时无法验证许可证。请稍后重试，或使用本所签发的应急代码。"),
         ["disclaimerNotice"] = ("Avviso: verificare prima dell'uso la correttezza dei documenti e l'attualità delle regole. Gli aggiornamenti pubblicati sono disponibili sul sito di BradeTor; le condizioni d'uso disciplinano la responsabilità di BradeTor Srl.", "提示：使用前须核查文件正确性及规则是否仍然适用。已发布的更新可从 BradeTor 网站获取；BradeTor Srl 的责任依使用条款确定。"),
         ["readDisclaimer"] = ("Leggi condizioni d'uso e responsabilità", "阅读使用条款与责任限制"),
         ["aboutApp"] = ("Informazioni sull'app", "关于本应用"),

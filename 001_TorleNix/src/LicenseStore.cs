@@ -45,7 +45,7 @@ public static class LicenseStore
         // Suspension is passed through ResolveForDate, so the base period can still grant access
         // until it ends.
         if (keygenCode.Kind == KeygenAccessKind.Suspended)
-            return ResolveForDate(new LicenseCheck(false, LicenseFailure.LicenseBlocked, null), today);
+            return ResolveForDate(new LicenseCheck(false, LicenseFailure.DeniedByKeygen, null), today);
         if (keygenCode.IsValid && keygenCode.LicenseExpiresAt is { } ents)
             return new LicenseCheck(true, LicenseFailure.None,
                 new LicenseDetails(KeygenLicenseId, DateOnly.FromDateTime(ents.LocalDateTime), LicenseProtocol.CurrentPcCode()));
@@ -111,16 +111,16 @@ public static class LicenseStore
     public static LicenseCheck Activate(string activationCode)
     {
         if (Keygen.CheckLocal(DateTimeOffset.UtcNow).Kind == KeygenAccessKind.Suspended)
-            return new LicenseCheck(false, LicenseFailure.LicenseBlocked, null);
+            return new LicenseCheck(false, LicenseFailure.DeniedByKeygen, null);
         const string annualPublicKeyDer =
             "MFkwEwYHKoZIzj0CAQYIKoZIzj0DAQcDQgAE8qDu2FdbDeJsT+9YxZh/f9A4BYXrvAZgSYftOx5Mo7eSLoV27QFZRYbDj22qUI511Royao6MpIPDw72e9BPxCw==";
         const string emergencyPublicKey =
             "a54d3201539b19a9d28666f755062799a972031519417a17f73ebce606b1d734";
         var emergency = EmergencyEd25519Protocol.Verify(activationCode, LicenseProtocol.CurrentPcCode(),
             emergencyPublicKey, DateOnly.FromDateTime(DateTime.Now));
-        // Any code that is not rejected as belonging to another PC is treated as an emergency
-        // code; only a WrongPc result falls through to the annual check.
-        if (emergency.Failure != LicenseFailure.WrongPc)
+        // A code that the emergency format does not recognise (InvalidCode, WrongProduct) or that
+        // names another PC goes on to the annual check; any other result is the emergency one.
+        if (emergency.Failure is not (LicenseFailure.WrongPc or LicenseFailure.InvalidCode or LicenseFailure.WrongProduct))
         {
             if (!emergency.IsValid) return emergency;
             SaveCode(EmergencyPathName, activationCode);

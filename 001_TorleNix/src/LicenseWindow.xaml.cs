@@ -222,7 +222,7 @@ public partial class LicenseWindow : Window
             return;
         }
 
-        var win = new UpdateWindow(manifest: null) { Owner = this };
+        var win = new UpdateWindow(available: null) { Owner = this };
         win.ShowDialog();
     }
 
@@ -245,6 +245,59 @@ public partial class LicenseWindow : Window
                 ? I18n.T("keygenAnnualExpired")
                 : result.Message;
  }
+
+    /// <summary>
+    /// Shows the annual Keygen expiry, which is not the offline certificate's: a current licence
+    /// shows both, otherwise the last signed certificate gives the last known date. A state that
+    /// cannot be read shows its error in the note instead of throwing.
+    /// </summary>
+    private void UpdateKeygenExpiryBanner()
+    {
+        KeygenExpiryLabel.Text = I18n.T("keygenExpiryLabel");
+        KeygenExpiryDate.Text = I18n.T("keygenExpiryUnknown");
+        try
+        {
+            KeygenLicenseManager keygen = LicenseStore.Keygen;
+            DateTimeOffset now = DateTimeOffset.UtcNow;
+            KeygenAccess access = keygen.CheckLocal(now);
+            if (access.IsValid)
+            {
+                if (access.LicenseExpiresAt is { } licenseExpiry) KeygenExpiryDate.Text = FormatTimestamp(licenseExpiry);
+                KeygenExpiryNote.Text = access.ExpiresAt is { } certificateExpiry
+                    ? string.Format(System.Globalization.CultureInfo.CurrentCulture, I18n.T("keygenOfflineUntil"), FormatTimestamp(certificateExpiry))
+                    : "";
+                return;
+            }
+
+            if (access.Kind == KeygenAccessKind.NoActivation)
+            {
+                KeygenExpiryNote.Text = I18n.T("keygenExpiryNotActivated");
+                return;
+            }
+
+            if (keygen.LastSignedCertificate(now) is { } last)
+            {
+                KeygenExpiryLabel.Text = I18n.T("keygenLastKnownExpiryLabel");
+                KeygenExpiryDate.Text = FormatTimestamp(last.LicenseExpiresAt);
+                // Suspended and Revoked come from a denial stored by Keygen; an offline certificate
+                // that has only run out is not one.
+                KeygenExpiryNote.Text = I18n.T(access.Kind is KeygenAccessKind.Suspended or KeygenAccessKind.Revoked
+                    ? "keygenLastKnownDenied" : "keygenLastKnownNote");
+            }
+            else
+            {
+                KeygenExpiryNote.Text = access.Message;
+            }
+        }
+        catch (Exception ex)
+        {
+            KeygenExpiryNote.Text = ex.Message;
+        }
+
+        // Without a current Keygen licence, the base licence still grants use until it ends.
+        if (DateOnly.FromDateTime(DateTime.Now) <= LicenseStore.BaseExpiresOn)
+            KeygenExpiryNote.Text = (KeygenExpiryNote.Text + " " + I18n.T("keygenBaseStillValid")).Trim();
+    }
 
     private void SetBusy(bool busy)
     {

@@ -78,6 +78,130 @@ public partial class MainWindow : Window
         ApplyLanguage();
     }
 
+    /// <summary>
+    /// Sets every text of the window in the current language, then redraws the parts that format
+    /// their own texts. The chosen vehicle country is kept across the new list of choices.
+    /// </summary>
+    private void ApplyLanguage()
+    {
+        Title = I18n.T("windowTitle");
+        PageTitle.Text = I18n.T(_showSettings ? "settingsTitle" : "pageTitle");
+        SiteUpdatesButton.Content = I18n.T("siteCheckNow");
+        AboutButton.Content = I18n.T("about");
+        AboutAppMenuItem.Header = I18n.T("aboutApp");
+        ConditionsMenuItem.Header = I18n.T("conditionsMenu");
+        GuideButton.Content = I18n.T("guide");
+        CustomerInfoButton.Content = I18n.T("customerInfo");
+        DocumentsTabButton.Content = I18n.T("documentsTab");
+        SettingsTabButton.Content = I18n.T("settingsTab");
+        LicenseButton.Content = I18n.T("licenseButton");
+        RemoteSupportButton.Content = I18n.T("remoteSupport");
+        RemoteSupportButton.ToolTip = I18n.T("remoteSupportHint");
+
+        ContactTitle.Text = I18n.T("contactTitle");
+        ContactHint.Text = I18n.T("contactHint");
+        EmailLabel.Text = I18n.T("emailLabel");
+        WhatsAppLabel.Text = I18n.T("whatsAppLabel");
+        WeChatLabel.Text = I18n.T("weChatLabel");
+        XmlFolderLabel.Text = I18n.T("xmlFolderLabel");
+        BrowseXmlFolderButton.ToolTip = I18n.T("browseFolder");
+        XmlFolderHint.Text = I18n.T("xmlFolderHint");
+        DeclarationCopiesLabel.Text = I18n.T("declarationCopies");
+        foreach ((ComboBoxItem item, string key) in DeclarationCopiesBox.Items.Cast<ComboBoxItem>()
+            .Zip(new[] { "oneCopy", "twoCopies", "threeCopies" }))
+            item.Content = I18n.T(key);
+        CmrCopiesLabel.Text = I18n.T("cmrCopies");
+        CmrCopiesHint.Text = I18n.T("cmrCopiesHint");
+        ManualGoodsDescriptionsCheck.Content = I18n.T("manualGoodsDescriptions");
+        ManualGoodsDescriptionsHint.Text = I18n.T("manualGoodsDescriptionsHint");
+        UseBuyerLanguageCheck.Content = I18n.T("useBuyerLanguage");
+        UseBuyerLanguageHint.Text = I18n.T("useBuyerLanguageHint");
+        OmitArrivalDateCheck.Content = I18n.T("omitArrivalDate");
+        OmitArrivalDateHint.Text = I18n.T("omitArrivalDateHint");
+        AdvancedCmrModeCheck.Content = I18n.T("advancedCmrMode");
+        AdvancedCmrModeHint.Text = I18n.T("advancedCmrModeHint");
+        StartWithWindowsCheck.Content = I18n.T("startWithWindows");
+        AutoCorrectVatCheck.Content = I18n.T("autoCorrectVat");
+        AutoCorrectVatHint.Text = I18n.T("autoCorrectVatHint");
+        BackupTitle.Text = I18n.T("backupTitle");
+        BackupHint.Text = I18n.T("backupHint");
+        BackupDriveLabel.Text = I18n.T("backupDriveLabel");
+        RefreshBackupDrivesButton.ToolTip = I18n.T("backupRefreshDrives");
+        BackupEveryLabel.Text = I18n.T("backupEvery");
+        BackupDaysLabel.Text = I18n.T("backupDaysAt");
+        BackupTimeHint.Text = I18n.T("backupTimeHint");
+        BackupNowButton.Content = I18n.T("backupNow");
+        SaveContactsButton.Content = I18n.T("saveContacts");
+        ViewDeclarationLogButton.Content = I18n.T("viewDeclarationLog");
+        ViewViesLogButton.Content = I18n.T("viewViesLog");
+
+        OpenBackupSettingsButton.Content = I18n.T("openBackupSettings");
+        OpenSiteUpdateButton.Content = I18n.T("siteOpenUpdate");
+        if (_availableSiteUpdate is { } update)
+            SiteUpdateBannerText.Text = string.Format(
+                CultureInfo.CurrentCulture, I18n.T("siteHomeAvailable"), update.Version);
+        ImportTitle.Text = I18n.T("importTitle");
+        DropHint.Text = I18n.T("dropHint");
+        ImportButtonTitle.Text = I18n.T("importButton");
+        ImportButtonHint.Text = I18n.T("importButtonHint");
+        LatestXmlButtonTitle.Text = I18n.T("latestXmlButton");
+        LatestXmlButtonHint.Text = I18n.T("latestXmlButtonHint");
+        ConfiguredFolderText.Text = string.IsNullOrWhiteSpace(_settings.XmlFolder)
+            ? I18n.T("xmlFolderNotSet")
+            : string.Format(CultureInfo.CurrentCulture, I18n.T("configuredXmlFolder"), _settings.XmlFolder);
+        ShowImportStatus(_importStatusKey);
+        if (_filePath.Length == 0) FileText.Text = I18n.T("noFile");
+        InvoiceTitle.Text = I18n.T("invoiceTitle");
+        DomesticAlertTitle.Text = I18n.T("domesticAlertTitle");
+        DomesticAlertBody.Text = I18n.T("domesticAlertBody");
+        ExtraEuAlertTitle.Text = I18n.T("extraEuAlertTitle");
+        ExtraEuAlertBody.Text = I18n.T("extraEuAlertBody");
+        InputTitle.Text = I18n.T("inputTitle");
+        PickupLabel.Text = I18n.T("pickup");
+        AlternateDeliveryCheck.Content = I18n.T("alternateDelivery");
+        RequiredFieldsTitle.Text = I18n.T("requiredFieldsTitle");
+        PackagesLabel.Text = I18n.T("packages");
+        PlateLabel.Text = I18n.T("plate");
+        VehicleCountryLabel.Text = I18n.T("vehicleCountry");
+        OmitReceiverNameText.Text = I18n.T("omitReceiverName");
+        GenericReceiverHint.Text = I18n.T("genericReceiverHint");
+        ReceiverFirstNameLabel.Text = I18n.T("receiverFirstName");
+        ReceiverLastNameLabel.Text = I18n.T("receiverLastName");
+        ReceiverDocumentLabel.Text = I18n.T("receiverDocument");
+        BuyerLanguageLabel.Text = I18n.T("buyerLanguageLabel");
+        BuyerLanguageHint.Text = I18n.T("buyerLanguageHint");
+        ManualGoodsTitle.Text = I18n.T("manualGoodsTitle");
+        ManualGoodsHint.Text = I18n.T("manualGoodsHint");
+        DeclarationGoodsLabel.Text = I18n.T("declarationGoodsLabel");
+        CmrGoodsLabel.Text = I18n.T("cmrGoodsLabel");
+        AdvancedCmrTitle.Text = I18n.T("advancedCmr");
+        AdvancedCmrHint.Text = I18n.T("advancedCmrHint");
+        DocumentsLabel.Text = I18n.T("cmrDocuments");
+        MarksLabel.Text = I18n.T("cmrMarks");
+        PackingLabel.Text = I18n.T("cmrPacking");
+        StatNumberLabel.Text = I18n.T("cmrStatNumber");
+        GrossWeightLabel.Text = I18n.T("cmrGrossWeight");
+        SenderInstructionsLabel.Text = I18n.T("cmrSenderInstructions");
+        FreightPaymentLabel.Text = I18n.T("cmrFreightPayment");
+        CashOnDeliveryLabel.Text = I18n.T("cmrCashOnDelivery");
+        SuccessiveCarriersLabel.Text = I18n.T("cmrSuccessiveCarriers");
+        CarrierReservationsLabel.Text = I18n.T("cmrCarrierReservations");
+        SpecialAgreementsLabel.Text = I18n.T("cmrSpecialAgreements");
+        CarriageChargesLabel.Text = I18n.T("cmrCarriageCharges");
+        ActualReceiptDateLabel.Text = I18n.T("cmrActualReceiptDate");
+        DraftNote.Text = I18n.T(_settings.OmitArrivalDate ? "draftNoArrivalDate" : "draft");
+        GenerateButton.Content = I18n.T("generate");
+        object? vehicleCountry = VehicleCountryBox.SelectedValue;
+        VehicleCountryBox.ItemsSource = VehicleCountryCatalog.Choices(I18n.Chinese);
+        VehicleCountryBox.SelectedValue = vehicleCountry;
+
+        UpdateDeliveryLabels();
+        RefreshBackupDrives();
+        RefreshBackupStatus();
+        UpdateLicenseStatus();
+        RefreshInvoice(resetAddresses: false);
+    }
+
     private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         _licenseTimer.Start();
@@ -151,6 +275,77 @@ public partial class MainWindow : Window
     private void SaveContactsButton_Click(object sender, RoutedEventArgs e)
     {
         if (SaveContacts()) ShowSection(false);
+    }
+
+    /// <summary>
+    /// Reads the settings page into _settings and saves it. Nothing is saved while the page holds
+    /// no contact, an XML folder that is not an existing full path, or a schedule outside 1–365
+    /// days at HH:mm; the reason goes to ContactStatus only when showErrors is set.
+    /// </summary>
+    private bool SaveContacts(bool showErrors = true)
+    {
+        SellerContacts contacts = new()
+        {
+            Email = EmailBox.Text.Trim(),
+            WhatsApp = WhatsAppBox.Text.Trim(),
+            WeChat = WeChatBox.Text.Trim()
+        };
+        string xmlFolder = XmlFolderBox.Text.Trim();
+        string backupTime = BackupTimeBox.Text.Trim();
+        bool scheduleValid = int.TryParse(BackupIntervalDaysBox.Text.Trim(), NumberStyles.None,
+                CultureInfo.InvariantCulture, out int intervalDays)
+            && intervalDays is >= 1 and <= 365 && BackupSchedule.IsValidTime(backupTime);
+        string? error = !contacts.HasAny ? "contactsRequired"
+            : xmlFolder.Length > 0 && !(Path.IsPathFullyQualified(xmlFolder) && Directory.Exists(xmlFolder))
+                ? "xmlFolderInvalid"
+            : !scheduleValid ? "backupScheduleInvalid"
+            : null;
+        if (error is not null)
+        {
+            if (showErrors) ContactStatus.Text = I18n.T(error);
+            return false;
+        }
+
+        UsbBackupDrive? drive = BackupDriveBox.SelectedItem as UsbBackupDrive;
+        // The copy counts are the combo index plus one, the inverse of the constructor.
+        StudioSettings settings = new()
+        {
+            Contacts = contacts,
+            XmlFolder = xmlFolder,
+            DeclarationCopies = DeclarationCopiesBox.SelectedIndex + 1,
+            CmrCopies = CmrCopiesBox.SelectedIndex + 1,
+            ManualGoodsDescriptions = ManualGoodsDescriptionsCheck.IsChecked == true,
+            BackupIntervalDays = intervalDays,
+            BackupTime = backupTime,
+            BackupDriveId = drive?.MarkerId ?? "",
+            BackupDriveRoot = drive?.Root ?? "",
+            UseBuyerLanguage = UseBuyerLanguageCheck.IsChecked == true,
+            OmitArrivalDate = OmitArrivalDateCheck.IsChecked == true,
+            AdvancedCmrMode = AdvancedCmrModeCheck.IsChecked == true,
+            StartWithWindows = StartWithWindowsCheck.IsChecked == true,
+            AutoCorrectVatIds = AutoCorrectVatCheck.IsChecked == true
+        };
+        try
+        {
+            SettingsStore.Save(settings);
+        }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
+        {
+            if (showErrors) ContactStatus.Text = exception.Message;
+            return false;
+        }
+        _settings = settings;
+        ContactStatus.Text = I18n.T("contactsSaved");
+        try { StartupService.SetEnabled(settings.StartWithWindows); }
+        catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
+        {
+            ContactStatus.Text = I18n.T("startupError") + exception.Message;
+        }
+        _ = ConfigureBackupTaskInBackground();
+        // ApplyLanguage redraws every text that follows the settings: the XML folder line, the
+        // draft note, the backup drives and status, the licence status and the loaded invoice.
+        ApplyLanguage();
+        return true;
     }
 
     private void RefreshBackupDrivesButton_Click(object sender, RoutedEventArgs e)
@@ -1054,7 +1249,7 @@ public partial class MainWindow : Window
 
     private void LicenseButton_Click(object sender, RoutedEventArgs e)
     {
-        new LicenseWindow(editMode: true) { Owner = this }.ShowDialog();
+        new LicenseWindow(allowClose: true) { Owner = this }.ShowDialog();
         UpdateLicenseStatus();
     }
 
@@ -1065,7 +1260,7 @@ public partial class MainWindow : Window
 
     private void ReadDisclaimerButton_Click(object sender, RoutedEventArgs e)
     {
-        new DisclaimerWindow(showAcceptance: false) { Owner = this }.ShowDialog();
+        new DisclaimerWindow(requireAcceptance: false) { Owner = this }.ShowDialog();
         // The disclaimer window can change the language, so the combo and texts are synced
         // afterwards.
         LanguageBox.SelectedIndex = I18n.Chinese ? 1 : 0;

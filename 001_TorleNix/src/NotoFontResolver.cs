@@ -1,13 +1,14 @@
 using System;
 using System.IO;
-using PdfSharp.Fonts;
+using PdfSharpCore.Fonts;
 
 namespace TorleNix;
 
-internal sealed class NotoFontResolver : IFontResolver, IFontResolverMarker
+internal sealed class NotoFontResolver : IFontResolver
 {
     private static readonly object Sync = new();
     private static bool _installed;
+    private static readonly PdfSharpCore.Utils.FontResolver PlatformFontResolver = new();
     /// <summary>
     /// Each font file is read on first use and then kept in memory.
     /// </summary>
@@ -32,6 +33,8 @@ internal sealed class NotoFontResolver : IFontResolver, IFontResolverMarker
         }
     }
 
+    public string DefaultFontName => "Noto Sans SC";
+
     public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
     {
         if (familyName.Equals("Noto Sans SC", StringComparison.OrdinalIgnoreCase))
@@ -52,8 +55,8 @@ internal sealed class NotoFontResolver : IFontResolver, IFontResolverMarker
     }
 
     /// <summary>
-    /// These face names must match the ones returned by ResolveTypeface exactly; an unknown name
-    /// yields null.
+    /// These face names must match the ones returned by ResolveTypeface exactly; any other name
+    /// came from the platform resolver and is read from it.
     /// </summary>
     public byte[]? GetFont(string faceName) => faceName switch
     {
@@ -61,7 +64,7 @@ internal sealed class NotoFontResolver : IFontResolver, IFontResolverMarker
         "noto-sc-bold" => Bold.Value,
         "noto-eu-regular" => EuropeanRegular.Value,
         "noto-eu-bold" => EuropeanBold.Value,
-        _ => null
+        _ => PlatformFontResolver.GetFont(faceName)
     };
 
     private static byte[] ReadFont(string fileName) =>

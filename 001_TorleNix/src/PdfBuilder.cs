@@ -1,11 +1,14 @@
 using System.Globalization;
 using System.Text;
 using System.IO;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using Paragraph = MigraDoc.DocumentObjectModel.Paragraph;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
+using Paragraph = MigraDocCore.DocumentObjectModel.Paragraph;
 
 namespace TorleNix;
 
@@ -28,9 +31,10 @@ public static class PdfBuilder
         // The font resolver must be installed before any document is rendered, because both the
         // Normal style and the runs below ask for Noto fonts by name.
         NotoFontResolver.Install();
+        ImageSource.ImageSourceImpl ??= new ImageSharpImageSource<Rgba32>();
 
         var document = CreateDocument(invoice, input, contacts, language, options.DeclarationCopies, options.CmrCopies, options.OmitArrivalDate);
-        var renderer = new PdfDocumentRenderer { Document = document };
+        var renderer = new PdfDocumentRenderer(true) { Document = document };
         renderer.RenderDocument();
         var pageCount = renderer.PdfDocument.PageCount;
         renderer.PdfDocument.Save(outputPath);
@@ -44,10 +48,10 @@ public static class PdfBuilder
         // Two extra renders are made: one declaration copy alone, and one consignment note copy
         // alone. Each gives the page count of a single copy. The same invoice, input and
         // arrival-date flag are passed, so the layout matches the full document.
-        var canOnly = new PdfDocumentRenderer { Document = CreateDocument(invoice, input, contacts, language, 1, 0, options.OmitArrivalDate) };
+        var canOnly = new PdfDocumentRenderer(true) { Document = CreateDocument(invoice, input, contacts, language, 1, 0, options.OmitArrivalDate) };
         canOnly.RenderDocument();
         var declarationPages = canOnly.PdfDocument.PageCount;
-        var cmrRenderer = new PdfDocumentRenderer { Document = CreateDocument(invoice, input, contacts, language, 0, 1, options.OmitArrivalDate) };
+        var cmrRenderer = new PdfDocumentRenderer(true) { Document = CreateDocument(invoice, input, contacts, language, 0, 1, options.OmitArrivalDate) };
         cmrRenderer.RenderDocument();
         var cmrPagesPerCopy = cmrRenderer.PdfDocument.PageCount;
 
@@ -80,9 +84,9 @@ public static class PdfBuilder
         return new PdfBuildResult(pageCount, boundaries.ToArray());
     }
 
-    private static MigraDoc.DocumentObjectModel.Document CreateDocument(Invoice invoice, TransportInput input, SellerContacts contacts, DeclarationLanguage declarationLanguage, int declarationCopies, int cmrCopies, bool omitArrivalDate)
+    private static MigraDocCore.DocumentObjectModel.Document CreateDocument(Invoice invoice, TransportInput input, SellerContacts contacts, DeclarationLanguage declarationLanguage, int declarationCopies, int cmrCopies, bool omitArrivalDate)
     {
-        var document = new MigraDoc.DocumentObjectModel.Document();
+        var document = new MigraDocCore.DocumentObjectModel.Document();
         document.Info.Title = "Dichiarazione e lettera di vettura CMR - fattura " + invoice.Number;
         document.Info.Author = "BradeTor Srl";
         var normal = document.Styles["Normal"]!;
@@ -122,7 +126,7 @@ public static class PdfBuilder
         return document;
     }
 
-    private static void AddDeclaration(MigraDoc.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
+    private static void AddDeclaration(MigraDocCore.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
     {
         // The ExpandAddress results here are used inside the fixed Italian sentence. The second
         // language gets its own text from DeclarationLanguages.Body.
@@ -153,7 +157,7 @@ public static class PdfBuilder
         AddDeclarationNotes(section, contacts, language, omitArrivalDate);
     }
 
-    private static void AddTransportCopy(MigraDoc.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, bool omitArrivalDate)
+    private static void AddTransportCopy(MigraDocCore.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, bool omitArrivalDate)
     {
         var cmr = input.Cmr;
         var table = NewFormTable(section, 8.4, 8.6);
@@ -234,7 +238,7 @@ public static class PdfBuilder
         note.Format.Font.Size = 7;
     }
 
-    private static MigraDoc.DocumentObjectModel.Tables.Table NewFormTable(MigraDoc.DocumentObjectModel.Section section, params double[] widths)
+    private static MigraDocCore.DocumentObjectModel.Tables.Table NewFormTable(MigraDocCore.DocumentObjectModel.Section section, params double[] widths)
     {
         var table = section.AddTable();
         table.Borders.Width = Unit.FromPoint(0.75);
@@ -243,7 +247,7 @@ public static class PdfBuilder
         return table;
     }
 
-    private static void AddFormCell(MigraDoc.DocumentObjectModel.Tables.Cell cell, string number, string label, string value, double contentSpaceBeforeCm = 0)
+    private static void AddFormCell(MigraDocCore.DocumentObjectModel.Tables.Cell cell, string number, string label, string value, double contentSpaceBeforeCm = 0)
     {
         cell.Format.LeftIndent = Unit.FromPoint(4);
         cell.Format.RightIndent = Unit.FromPoint(4);
@@ -258,7 +262,7 @@ public static class PdfBuilder
         paragraph.Format.SpaceAfter = Unit.FromPoint(0);
     }
 
-    private static void AddFormTitle(MigraDoc.DocumentObjectModel.Tables.Cell cell, Invoice invoice)
+    private static void AddFormTitle(MigraDocCore.DocumentObjectModel.Tables.Cell cell, Invoice invoice)
     {
         cell.Format.LeftIndent = Unit.FromPoint(4);
         cell.Format.RightIndent = Unit.FromPoint(4);
@@ -277,13 +281,13 @@ public static class PdfBuilder
         ovalParagraph.Format.SpaceAfter = Unit.FromPoint(0);
         // Image paths are resolved against the application base directory. The Assets files must
         // be deployed next to the executable.
-        var oval = ovalParagraph.AddImage(Path.Combine(AppContext.BaseDirectory, "Assets", "cmr-oval.png"));
+        var oval = ovalParagraph.AddImage(ImageSource.FromFile(Path.Combine(AppContext.BaseDirectory, "Assets", "cmr-oval.png")));
         oval.Width = Unit.FromCentimeter(4.35);
         oval.Height = Unit.FromCentimeter(1.45);
         var flagParagraph = row.Cells[2].AddParagraph();
         flagParagraph.Format.Alignment = ParagraphAlignment.Right;
         flagParagraph.Format.SpaceAfter = Unit.FromPoint(0);
-        var flag = flagParagraph.AddImage(Path.Combine(AppContext.BaseDirectory, "Assets", "eu-flag.png"));
+        var flag = flagParagraph.AddImage(ImageSource.FromFile(Path.Combine(AppContext.BaseDirectory, "Assets", "eu-flag.png")));
         flag.Width = Unit.FromCentimeter(1.0);
         flag.Height = Unit.FromCentimeter(0.67);
 
@@ -302,7 +306,7 @@ public static class PdfBuilder
         invoiceLine.Format.SpaceAfter = Unit.FromPoint(0);
     }
 
-    private static void AddTransportGoods(MigraDoc.DocumentObjectModel.Section section, Invoice invoice, TransportInput input)
+    private static void AddTransportGoods(MigraDocCore.DocumentObjectModel.Section section, Invoice invoice, TransportInput input)
     {
         AddCompactGoods(
             section,
@@ -325,7 +329,7 @@ public static class PdfBuilder
         AddFormCell(second.Cells[2], "12", "Quantità / Goods quantity", FormatQty(invoice.GoodsQuantity));
     }
 
-    private static void AddCompactGoods(MigraDoc.DocumentObjectModel.Section section, IReadOnlyList<string> entries, string heading)
+    private static void AddCompactGoods(MigraDocCore.DocumentObjectModel.Section section, IReadOnlyList<string> entries, string heading)
     {
         // One entry uses a single full-width column, up to 17 entries use two columns, and more
         // use three. The 17 cm total matches the page width between the 1.9 cm margins.
@@ -366,7 +370,7 @@ public static class PdfBuilder
         }
     }
 
-    private static void AddSignatureCell(MigraDoc.DocumentObjectModel.Tables.Cell cell, string number, string label, string name, string? actualDate = null)
+    private static void AddSignatureCell(MigraDocCore.DocumentObjectModel.Tables.Cell cell, string number, string label, string name, string? actualDate = null)
     {
         AddFormCell(cell, number, label, name);
         var caption = cell.AddParagraph("Firma / Signature:");
@@ -383,7 +387,7 @@ public static class PdfBuilder
         dated.Format.SpaceAfter = Unit.FromPoint(0);
     }
 
-    private static void AddTitle(MigraDoc.DocumentObjectModel.Section section, string it, string en)
+    private static void AddTitle(MigraDocCore.DocumentObjectModel.Section section, string it, string en)
     {
         var paragraph = section.AddParagraph();
         paragraph.Format.SpaceAfter = Unit.FromPoint(2);
@@ -399,14 +403,14 @@ public static class PdfBuilder
         subtitle.AddText(en);
     }
 
-    private static void AddRight(MigraDoc.DocumentObjectModel.Section section, string value)
+    private static void AddRight(MigraDocCore.DocumentObjectModel.Section section, string value)
     {
         var p = section.AddParagraph(value);
         p.Format.Alignment = ParagraphAlignment.Right;
         p.Format.SpaceAfter = Unit.FromPoint(10);
     }
 
-    private static void AddLanguageBox(MigraDoc.DocumentObjectModel.Section section, string language, string value)
+    private static void AddLanguageBox(MigraDocCore.DocumentObjectModel.Section section, string language, string value)
     {
         var table = section.AddTable();
         table.Borders.Width = Unit.FromPoint(0.55);
@@ -415,7 +419,7 @@ public static class PdfBuilder
         var cell = table.AddRow().Cells[0];
         // Only the second-language box is shaded, so the two versions are easy to tell apart. The
         // choice depends on the literal heading "ITALIANO".
-        cell.Shading.Color = language == "ITALIANO" ? Colors.White : Color.FromRgb(239, 246, 248);
+        cell.Shading.Color = language == "ITALIANO" ? Colors.White : new Color(239, 246, 248);
         cell.Format.LeftIndent = Unit.FromPoint(6);
         cell.Format.RightIndent = Unit.FromPoint(6);
         var heading = cell.AddParagraph(language);
@@ -441,7 +445,7 @@ public static class PdfBuilder
         section.AddParagraph().Format.SpaceAfter = Unit.FromPoint(3);
     }
 
-    private static void AddDeclarationNotes(MigraDoc.DocumentObjectModel.Section section, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
+    private static void AddDeclarationNotes(MigraDocCore.DocumentObjectModel.Section section, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
     {
         var it = "Apporre il timbro (se disponibile) e la firma alla presente dichiarazione soltanto dopo l'effettivo arrivo delle merci a destinazione. Dopo il ricevimento, inviare al cedente la dichiarazione sottoscritta e la lettera di vettura CMR con il campo 24 datato e firmato, utilizzando uno dei recapiti indicati sotto. In alternativa, se sono previsti altri acquisti a breve, consegnare i documenti a mano. " + (omitArrivalDate ? "Prima della firma, completare la data effettiva di arrivo nella dichiarazione e nel campo 24 del CMR." : "Se la data effettiva di arrivo non coincide con quella prestampata, correggerla nella dichiarazione e nel campo 24 prima della firma.");
         var en = DeclarationLanguages.InstructionsFor(language, omitArrivalDate);
@@ -464,7 +468,7 @@ public static class PdfBuilder
         frame.RelativeVertical = RelativeVertical.Page;
         // The TopBottom wrap keeps body text from flowing beside or under the notes frame.
         frame.WrapFormat.Style = WrapStyle.TopBottom;
-        frame.FillFormat.Color = Color.FromRgb(247, 247, 247);
+        frame.FillFormat.Color = new Color(247, 247, 247);
         frame.LineFormat.Color = Colors.Gray;
         frame.LineFormat.Width = Unit.FromPoint(0.5);
         frame.MarginLeft = Unit.FromCentimeter(0.18);
@@ -548,19 +552,19 @@ public static class PdfBuilder
         return builder.ToString();
     }
 
-    private static void AddSmall(MigraDoc.DocumentObjectModel.Section section, string value)
+    private static void AddSmall(MigraDocCore.DocumentObjectModel.Section section, string value)
     {
         var p = section.AddParagraph(value); p.Format.Font.Size = 8.5; p.Format.SpaceAfter = Unit.FromPoint(6);
     }
 
-    private static void AddGoodsTable(MigraDoc.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, DeclarationLanguage language)
+    private static void AddGoodsTable(MigraDocCore.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, DeclarationLanguage language)
     {
         var title = language.Code == "en" ? "Merci trasportate / Goods transported · quantità × descrizione / qty × description" : "Merci trasportate · quantità × descrizione";
         AddCompactGoods(section, GoodsDescriptionFormatter.Entries(invoice, input.DeclarationGoodsText), title);
         section.AddParagraph().Format.SpaceAfter = Unit.FromPoint(5);
     }
 
-    private static void AddSignature(MigraDoc.DocumentObjectModel.Section section, string caption)
+    private static void AddSignature(MigraDocCore.DocumentObjectModel.Section section, string caption)
     {
         var p = section.AddParagraph(caption); p.Format.Alignment = ParagraphAlignment.Right; p.Format.SpaceBefore = Unit.FromPoint(24); p.Format.SpaceAfter = Unit.FromPoint(0);
         var line = section.AddParagraph("__________________________________________"); line.Format.Alignment = ParagraphAlignment.Right;

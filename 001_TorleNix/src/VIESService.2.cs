@@ -39,7 +39,7 @@ public static class ViesService
         // Every outcome, including failures, carries evidence; the response hash stays empty when
         // no reply text was read.
         ViesResult R(ViesStatus s,string r,string n,string a,string d="")
-        {var result=new ViesResult(s,checkedAt,r,n,a,d);var responseHash=responseXml.Length==0?"":Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(responseXml)));result.Evidence=new ViesExchangeEvidence(localRequestId,Endpoint,"POST","checkVat",checkedAt,DateTimeOffset.UtcNow,statusCode,serverDate,requestHash,responseHash,responseXml);return result;}
+        {var responseHash=responseXml.Length==0?"":Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(responseXml)));return new ViesResult(s,checkedAt,r,n,a,d){Evidence=new ViesExchangeEvidence(localRequestId,Endpoint,"POST","checkVat",checkedAt,DateTimeOffset.UtcNow,statusCode,serverDate,requestHash,responseHash,responseXml)};}
     }
     public static void Log(Invoice invoice,VatCheck vat,ViesResult result,string? path=null)=>ViesLogStore.Append(ViesLogStore.CreateEntry(invoice,vat,result),path);
 }

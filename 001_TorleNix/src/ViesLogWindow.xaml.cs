@@ -1,5 +1,4 @@
 using System.Windows;
-using TorleNix.Controls;
 
 namespace TorleNix;
 
@@ -105,6 +104,28 @@ public partial class ViesLogWindow : Window
             _ = MessageBox.Show(this, I18n.T("logExported"), I18n.T("viesLogTitle"), MessageBoxButton.OK, MessageBoxImage.Information);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
+        {
+            _ = MessageBox.Show(this, ex.Message, I18n.T("error"), MessageBoxButton.OK, MessageBoxImage.Error);
+        }
+    }
+
+    private void ClearButton_Click(object sender, RoutedEventArgs e)
+    {
+        // No is the default button, so pressing Enter does not delete the log.
+        if (MessageBox.Show(this, I18n.T("viesLogClearConfirm"), I18n.T("logClear"),
+                MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No) != MessageBoxResult.Yes)
+            return;
+        try
+        {
+            // The store is cleared before the view is reset, so a failed delete keeps the old view.
+            ViesLogStore.Clear(null);
+            _entries = [];
+            EntriesGrid.ItemsSource = _entries;
+            ExportButton.IsEnabled = ClearButton.IsEnabled = false;
+            UpdateCount();
+            _ = MessageBox.Show(this, I18n.T("viesLogCleared"), I18n.T("viesLogTitle"), MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             _ = MessageBox.Show(this, ex.Message, I18n.T("error"), MessageBoxButton.OK, MessageBoxImage.Error);
         }

@@ -4,8 +4,6 @@ using System.Xml.Schema;
 
 namespace TorleNix;
 
-public enum ViesStatus { Valid, Invalid, Unavailable }
-
 public sealed record ViesResult(
     ViesStatus Status,
     DateTimeOffset CheckedAt,

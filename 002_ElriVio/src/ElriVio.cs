@@ -117,6 +117,109 @@ public sealed class KeygenLicenseManager
         return inspected.MachineId == state.MachineId ? inspected : null;
     }
 
+    /// <summary>
+    /// Offline status from the stored state; runs on every start and every minute, so a bad state
+    /// file becomes a Fault result instead of an exception.
+    /// </summary>
+    public KeygenAccess CheckLocal(DateTimeOffset now)
+    {
+        try { _product.Validate(); }
+        catch (InvalidOperationException error) { return new KeygenAccess(KeygenAccessKind.ProductMissing, error.Message); }
+
+        try
+        {
+            var state = _store.Read();
+            if (state is null)
+                return new KeygenAccess(KeygenAccessKind.NoActivation, "Nessuna licenza Keygen attivata su questo PC.");
+            // A stored denial outlasts any certificate still on file, until a refresh succeeds.
+            if (state.Denied)
+                return Denial(state.DenialCode ?? "", IsAnnualExpiry(state.DenialCode ?? ""));
+
+            var fingerprint = KeygenIdentity.CurrentFingerprint(_product.FingerprintDomain);
+            KeygenCertificate certificate;
+            try
+            {
+                certificate = KeygenCrypto.VerifyMachineCertificate(state.Certificate, _product, fingerprint, state.LicenseId, now);
+            }
+            catch (CryptographicException)
+            {
+                // A certificate that fails only for its dates still gives the licence expiry; any
+                // other fault throws again below and is reported as Fault.
+                var inspected = KeygenCrypto.InspectMachineCertificate(state.Certificate, _product, fingerprint, state.LicenseId, now);
+                return new KeygenAccess(
+                    KeygenAccessKind.Denied,
+                    "Il certificato Keygen per l'uso offline non è più valido: premi «Verifica rinnovo» con la connessione attiva.",
+                    inspected.ExpiresAt,
+                    inspected.LicenseExpiresAt,
+                    inspected.LicenseExpiresAt <= now);
+            }
+            if (certificate.MachineId != state.MachineId)
+                return new KeygenAccess(KeygenAccessKind.Fault, "Certificato Keygen di macchina diversa.");
+            return new KeygenAccess(
+                KeygenAccessKind.Offline,
+                "Licenza Keygen valida offline.",
+                certificate.ExpiresAt,
+                certificate.LicenseExpiresAt);
+        }
+        catch (Exception error) when (error is IOException or UnauthorizedAccessException or CryptographicException
+            or JsonException or InvalidDataException or FormatException or InvalidOperationException
+            or KeyNotFoundException or ArgumentException or PlatformNotSupportedException)
+        {
+            return new KeygenAccess(KeygenAccessKind.Fault, error.Message);
+        }
+    }
+
+    public async Task<KeygenAccess> RefreshAsync(CancellationToken cancellationToken)
+    {
+        var state = _store.Read();
+        if (state is null)
+            return new KeygenAccess(KeygenAccessKind.NoActivation, "Nessuna licenza Keygen attivata su questo PC.");
+
+        var fingerprint = KeygenIdentity.CurrentFingerprint(_product.FingerprintDomain);
+        using var client = _clientFactory(_product);
+        try
+        {
+            var validation = await client.ValidateAsync(state.LicenseKey, fingerprint, cancellationToken);
+            if (!validation.IsValid)
+            {
+                // The denial is stored so that CheckLocal keeps reporting it offline.
+                _store.Write(state with { Denied = true, DenialCode = validation.Code });
+                return Denial(validation.Code, IsAnnualExpiry(validation.Code, validation.LicenseExpiresAt));
+            }
+
+            var (certificate, cert) = await client.CheckOutAsync(state.LicenseKey, state.LicenseId, state.MachineId, fingerprint, cancellationToken);
+            var now = DateTimeOffset.UtcNow;
+            _store.Write(state with
+            {
+                Certificate = certificate,
+                LastOnlineVerification = now,
+                LastSeenAt = now,
+                Denied = false,
+                DenialCode = null
+            });
+            return new KeygenAccess(
+                KeygenAccessKind.Online,
+                "Licenza Keygen attiva.",
+                cert.ExpiresAt,
+                cert.LicenseExpiresAt);
+        }
+        catch (KeygenException error) when (error.Kind is KeygenFailureKind.Transport or KeygenFailureKind.Server)
+        {
+            // An unreachable server leaves the stored state as it was, so the offline certificate
+            // keeps working until it expires.
+            return new KeygenAccess(KeygenAccessKind.NetworkError, error.Message);
+        }
+        catch (KeygenException error)
+        {
+            return new KeygenAccess(KeygenAccessKind.Fault, error.Message);
+        }
+    }
+
+    private static KeygenAccess Denial(string code, bool expired) => new(
+        code == "SUSPENDED" ? KeygenAccessKind.Suspended : KeygenAccessKind.Revoked,
+        expired ? ExpiredLicenseMessage : $"Keygen ha rifiutato la licenza: {code}. Contatta BradeTor.",
+        AnnualLicenseExpired: expired);
+
     public async Task<KeygenAccess> ActivateAsync(string licenseKey, CancellationToken cancellationToken)
     {
         _product.Validate();

@@ -291,7 +291,13 @@ public static class KeygenCrypto
 
 public static class KeygenIdentity
 {
-    public static string CurrentFingerprint(string productDomain)
+    public static string CurrentFingerprint(string productDomain) =>
+        FingerprintFromMachineGuid(productDomain, MachineGuid());
+
+    /// <summary>
+    /// Also the source of the offline PC code, so both identities follow the same registry value.
+    /// </summary>
+    internal static string MachineGuid()
     {
         // The 64-bit registry view is opened explicitly, so a 32-bit process reads the same
         // MachineGuid as a 64-bit one.
@@ -299,7 +305,7 @@ public static class KeygenIdentity
         using var key = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
         if (key?.GetValue("MachineGuid") is not string guid || string.IsNullOrWhiteSpace(guid))
             throw new InvalidOperationException("MachineGuid non leggibile dal registro Windows a 64 bit.");
-        return FingerprintFromMachineGuid(productDomain, guid);
+        return guid;
     }
 
     public static string FingerprintFromMachineGuid(string productDomain, string machineGuid)

@@ -32,6 +32,16 @@ public static class SiteUpdateProtocol{
   var envelope=new SignedSiteUpdate(Convert.ToBase64String(payload),Convert.ToBase64String(signer.GenerateSignature()));
   return JsonSerializer.SerializeToUtf8Bytes(envelope,new JsonSerializerOptions(JsonOptions){WriteIndented=true});
  }
+ public static SiteUpdateMetadata Verify(byte[] json,string publicKeyHex){
+  // A malformed envelope, Base64 or payload is reported like a failed signature, so callers catch
+  // CryptographicException alone; the field rules stay with Validate.
+  byte[] payload,signature;
+  try{var envelope=JsonSerializer.Deserialize<SignedSiteUpdate>(json,JsonOptions)??throw new CryptographicException("Indice degli aggiornamenti vuoto.");payload=Convert.FromBase64String(envelope.Payload);signature=Convert.FromBase64String(envelope.Signature);}
+  catch(Exception error)when(error is JsonException or FormatException or ArgumentNullException){throw new CryptographicException("Indice degli aggiornamenti malformato.",error);}
+  if(!VerifySignature(publicKeyHex,payload,signature))throw new CryptographicException("Firma dell'indice degli aggiornamenti non valida.");
+  try{return JsonSerializer.Deserialize<SiteUpdateMetadata>(payload,JsonOptions)??throw new CryptographicException("Indice degli aggiornamenti vuoto.");}
+  catch(JsonException error){throw new CryptographicException("Dati dell'indice degli aggiornamenti malformati.",error);}
+ }
  public static Version Validate(SiteUpdateMetadata metadata){
   // Version.TryParse leaves an absent build at -1, so a two-part version such as 1.2 fails the
   // Build check.
