@@ -67,27 +67,8 @@ public static class EmergencyEd25519Protocol
         string publicKeyHex,
         DateOnly today)
     {
-        if (string.IsNullOrWhiteSpace(activationCode))
-            return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-
-        byte[] raw;
-        try
-        {
-            // Whitespace is dropped first so that codes pasted with line breaks or spaces still
-            // decode.
-            var cleaned = new string((activationCode ?? "").Where(c => !char.IsWhiteSpace(c)).ToArray());
-            if (cleaned.Any(c => !char.IsAsciiLetterOrDigit(c) && c is not '-' and not '_'))
-                return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-            var p = cleaned.Replace('-', '+').Replace('_', '/');
-            // Padding is restored before decoding: 106 characters become 108 with two '='.
-            raw = Convert.FromBase64String(p.PadRight((p.Length + 3) / 4 * 4, '='));
-        }
-        catch (FormatException)
-        {
-            return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-        }
-
-        if (raw.Length != PayloadSize + SignatureSize)
+        var raw = LicenseProtocol.DecodeCode(activationCode);
+        if (raw is null || raw.Length != PayloadSize + SignatureSize)
             return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
         // Checked before the signature, so codes for another format or key get their own failure
         // reason.
@@ -97,24 +78,6 @@ public static class EmergencyEd25519Protocol
         if (!KeygenCrypto.VerifyEd25519(publicKeyHex, raw.AsSpan(0, PayloadSize), raw.AsSpan(PayloadSize, SignatureSize)))
             return new LicenseCheck(false, LicenseFailure.InvalidSignature, null);
 
-        // The PC code is compared only after the signature holds, so every compared byte is
-        // signed.
-        if (!LicenseProtocol.TryDecodePcCode(currentPcCode, out var localPc))
-            return new LicenseCheck(false, LicenseFailure.InvalidPcCode, null);
-
-        if (!CryptographicOperations.FixedTimeEquals(raw.AsSpan(2, 8), localPc))
-            return new LicenseCheck(false, LicenseFailure.WrongPc, null);
-
-        var id = ((uint)raw[10] << 16) | ((uint)raw[11] << 8) | raw[12];
-        if (id == 0)
-            return new LicenseCheck(false, LicenseFailure.InvalidLicenseId, null);
-
-        var expiry = Epoch.AddDays(BinaryPrimitives.ReadUInt16BigEndian(raw.AsSpan(13, 2)));
-        var details = new LicenseDetails(id, expiry, currentPcCode);
-        // The expiry day itself is still valid. Details are returned even when the code has
-        // expired.
-        return today <= expiry
-            ? new LicenseCheck(true, LicenseFailure.None, details)
-            : new LicenseCheck(false, LicenseFailure.Expired, details);
+        return LicenseProtocol.CheckSignedPayload(raw, currentPcCode, today);
     }
 }

@@ -65,26 +65,8 @@ public static class LicenseProtocol
         string publicKeyDer,
         DateOnly today)
     {
-        if (string.IsNullOrWhiteSpace(code))
-            return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-
-        byte[] raw;
-        try
-        {
-            // Whitespace is dropped first so that codes pasted with line breaks or spaces still
-            // decode.
-            var cleaned = new string(code.Where(c => !char.IsWhiteSpace(c)).ToArray());
-            if (cleaned.Any(c => !char.IsAsciiLetterOrDigit(c) && c is not '-' and not '_'))
-                return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-            var p = cleaned.Replace('-', '+').Replace('_', '/');
-            raw = Convert.FromBase64String(p.PadRight((p.Length + 3) / 4 * 4, '='));
-        }
-        catch (FormatException)
-        {
-            return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
-        }
-
-        if (raw.Length != PayloadSize + SignatureSize)
+        var raw = DecodeCode(code);
+        if (raw is null || raw.Length != PayloadSize + SignatureSize)
             return new LicenseCheck(false, LicenseFailure.InvalidCode, null);
         if (raw[0] != VersionAndProduct || raw[1] != CurrentKeyId)
             return new LicenseCheck(false, LicenseFailure.WrongProduct, null);
@@ -102,6 +84,33 @@ public static class LicenseProtocol
         if (!key.VerifyData(raw.AsSpan(0, PayloadSize), raw.AsSpan(PayloadSize, SignatureSize), HashAlgorithmName.SHA256))
             return new LicenseCheck(false, LicenseFailure.InvalidSignature, null);
 
+        return CheckSignedPayload(raw, currentPcCode, today);
+    }
+
+    /// <summary>
+    /// Reads an offline code, annual or emergency: whitespace is dropped first so that codes
+    /// pasted with line breaks or spaces still decode, then base64url with its padding restored.
+    /// Null where the text is not base64url.
+    /// </summary>
+    internal static byte[]? DecodeCode(string? code)
+    {
+        if (string.IsNullOrWhiteSpace(code))
+            return null;
+        var cleaned = new string(code.Where(c => !char.IsWhiteSpace(c)).ToArray());
+        if (cleaned.Any(c => !char.IsAsciiLetterOrDigit(c) && c is not '-' and not '_'))
+            return null;
+        var p = cleaned.Replace('-', '+').Replace('_', '/');
+        // Padding is restored before decoding: 106 characters become 108 with two '='.
+        try { return Convert.FromBase64String(p.PadRight((p.Length + 3) / 4 * 4, '=')); }
+        catch (FormatException) { return null; }
+    }
+
+    /// <summary>
+    /// The checks that both offline codes make once their signature holds: PC code, licence id
+    /// and expiry, read from the shared payload layout.
+    /// </summary>
+    internal static LicenseCheck CheckSignedPayload(byte[] raw, string currentPcCode, DateOnly today)
+    {
         // The PC code is compared only after the signature holds, so every compared byte is
         // signed.
         if (!TryDecodePcCode(currentPcCode, out var localPc))
