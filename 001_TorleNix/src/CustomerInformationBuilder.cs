@@ -39,12 +39,7 @@ public static class CustomerInformationBuilder
     {
         // Each language gets its own section, so each starts on a new page with the declaration's
         // page setup.
-        var section = document.AddSection();
-        section.PageSetup.PageFormat = PageFormat.A4;
-        section.PageSetup.TopMargin = Unit.FromCentimeter(1.8);
-        section.PageSetup.BottomMargin = Unit.FromCentimeter(1.6);
-        section.PageSetup.LeftMargin = Unit.FromCentimeter(1.9);
-        section.PageSetup.RightMargin = Unit.FromCentimeter(1.9);
+        var section = PdfBuilder.AddA4Section(document);
 
         var language = section.AddParagraph(text.Language.ToUpperInvariant());
         language.Format.Font.Size = 7;

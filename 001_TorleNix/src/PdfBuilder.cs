@@ -98,12 +98,7 @@ public static class PdfBuilder
         // bottom notes frame is placed relative to the page inside each section.
         for (var copy = 0; copy < declarationCopies; copy++)
         {
-            var section = document.AddSection();
-            section.PageSetup.PageFormat = PageFormat.A4;
-            section.PageSetup.TopMargin = Unit.FromCentimeter(1.8);
-            section.PageSetup.BottomMargin = Unit.FromCentimeter(1.6);
-            section.PageSetup.LeftMargin = Unit.FromCentimeter(1.9);
-            section.PageSetup.RightMargin = Unit.FromCentimeter(1.9);
+            var section = AddA4Section(document);
             AddDeclaration(section, invoice, input, contacts, declarationLanguage, omitArrivalDate);
         }
         // All consignment note copies share one section and are separated by explicit page breaks.
@@ -111,12 +106,7 @@ public static class PdfBuilder
         // measurement is rendered.
         if (cmrCopies > 0)
         {
-            var section = document.AddSection();
-            section.PageSetup.PageFormat = PageFormat.A4;
-            section.PageSetup.TopMargin = Unit.FromCentimeter(1.8);
-            section.PageSetup.BottomMargin = Unit.FromCentimeter(1.6);
-            section.PageSetup.LeftMargin = Unit.FromCentimeter(1.9);
-            section.PageSetup.RightMargin = Unit.FromCentimeter(1.9);
+            var section = AddA4Section(document);
             for (var copy = 1; copy <= cmrCopies; copy++)
             {
                 if (copy > 1) section.AddPageBreak();
@@ -124,6 +114,20 @@ public static class PdfBuilder
             }
         }
         return document;
+    }
+
+    /// <summary>
+    /// A new section, so a new page, with the A4 page and margins of every PDF the program prints.
+    /// </summary>
+    internal static MigraDocCore.DocumentObjectModel.Section AddA4Section(MigraDocCore.DocumentObjectModel.Document document)
+    {
+        var section = document.AddSection();
+        section.PageSetup.PageFormat = PageFormat.A4;
+        section.PageSetup.TopMargin = Unit.FromCentimeter(1.8);
+        section.PageSetup.BottomMargin = Unit.FromCentimeter(1.6);
+        section.PageSetup.LeftMargin = Unit.FromCentimeter(1.9);
+        section.PageSetup.RightMargin = Unit.FromCentimeter(1.9);
+        return section;
     }
 
     private static void AddDeclaration(MigraDocCore.DocumentObjectModel.Section section, Invoice invoice, TransportInput input, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
