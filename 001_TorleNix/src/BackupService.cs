@@ -31,11 +31,10 @@ public static class BackupService
     public static IReadOnlyList<UsbBackupDrive> AvailableDrives()
     {
         var drives = new List<UsbBackupDrive>();
-        foreach (DriveInfo drive in DriveInfo.GetDrives())
+        foreach (DriveInfo drive in ReadyRemovableDrives())
         {
             try
             {
-                if (drive.DriveType != DriveType.Removable || !drive.IsReady) continue;
                 string root = drive.RootDirectory.FullName;
                 string id = ReadMarker(root);
                 if (id.Length == 0)
@@ -122,18 +121,13 @@ public static class BackupService
         if (settings.BackupDriveRoot.Length > 0
             && ReadMarker(settings.BackupDriveRoot).Equals(settings.BackupDriveId, StringComparison.OrdinalIgnoreCase))
             return settings.BackupDriveRoot;
-        foreach (DriveInfo drive in DriveInfo.GetDrives())
-        {
-            try
-            {
-                if (drive.DriveType != DriveType.Removable || !drive.IsReady) continue;
-                string root = drive.RootDirectory.FullName;
-                if (ReadMarker(root).Equals(settings.BackupDriveId, StringComparison.OrdinalIgnoreCase)) return root;
-            }
-            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
-        }
-        return null;
+        // ReadMarker turns a drive it cannot read into "", so the search itself does not throw.
+        return ReadyRemovableDrives().Select(drive => drive.RootDirectory.FullName)
+            .FirstOrDefault(root => ReadMarker(root).Equals(settings.BackupDriveId, StringComparison.OrdinalIgnoreCase));
     }
+
+    private static IEnumerable<DriveInfo> ReadyRemovableDrives() =>
+        DriveInfo.GetDrives().Where(drive => drive.DriveType == DriveType.Removable && drive.IsReady);
 
     /// <summary>The GUID in the drive's marker file, or "" when there is none or it cannot be read.</summary>
     private static string ReadMarker(string root)
