@@ -12,6 +12,7 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using ElriVio;
@@ -43,6 +44,13 @@ public partial class MainWindow : Window
     {
         InitializeComponent();
         FontFamily = UiFont.Family;
+        // The sidebar: the EU flag, the studio's telephone and WhatsApp lines as the about text
+        // gives them, and the WeChat QR code.
+        EuropeanFlagImage.Source = new BitmapImage(new Uri(Path.Combine(AppContext.BaseDirectory, "Assets", "eu-flag.png")));
+        string[] about = I18n.T("aboutText").Split('\n');
+        StudioPhoneText.Text = about.First(line => line.StartsWith("Tel.", StringComparison.Ordinal));
+        StudioWhatsAppText.Text = about.First(line => line.StartsWith("WhatsApp", StringComparison.Ordinal));
+        WeChatQrImage.Source = new BitmapImage(new Uri(Path.Combine(AppContext.BaseDirectory, "Assets", "wechat-qr.png")));
         EmailBox.Text = _settings.Contacts.Email;
         WhatsAppBox.Text = _settings.Contacts.WhatsApp;
         WeChatBox.Text = _settings.Contacts.WeChat;
@@ -194,6 +202,7 @@ public partial class MainWindow : Window
         object? vehicleCountry = VehicleCountryBox.SelectedValue;
         VehicleCountryBox.ItemsSource = VehicleCountryCatalog.Choices(I18n.Chinese);
         VehicleCountryBox.SelectedValue = vehicleCountry;
+        _trayIcon?.ApplyLanguage();
 
         UpdateDeliveryLabels();
         RefreshBackupDrives();
@@ -280,7 +289,8 @@ public partial class MainWindow : Window
     /// <summary>
     /// Reads the settings page into _settings and saves it. Nothing is saved while the page holds
     /// no contact, an XML folder that is not an existing full path, or a schedule outside 1–365
-    /// days at HH:mm; the reason goes to ContactStatus only when showErrors is set.
+    /// days at HH:mm. Only when showErrors is set is the reason written to ContactStatus, with the
+    /// settings page shown and the field at fault brought into view.
     /// </summary>
     private bool SaveContacts(bool showErrors = true)
     {
@@ -302,7 +312,9 @@ public partial class MainWindow : Window
             : null;
         if (error is not null)
         {
-            if (showErrors) ContactStatus.Text = I18n.T(error);
+            if (showErrors)
+                ShowSettingsError(I18n.T(error), error == "contactsRequired" ? EmailBox
+                    : error == "xmlFolderInvalid" ? XmlFolderBox : BackupIntervalDaysBox);
             return false;
         }
 
@@ -331,7 +343,7 @@ public partial class MainWindow : Window
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)
         {
-            if (showErrors) ContactStatus.Text = exception.Message;
+            if (showErrors) ShowSettingsError(exception.Message, SaveContactsButton);
             return false;
         }
         _settings = settings;
@@ -346,6 +358,19 @@ public partial class MainWindow : Window
         // draft note, the backup drives and status, the licence status and the loaded invoice.
         ApplyLanguage();
         return true;
+    }
+
+    /// <summary>
+    /// Generate saves the settings too, while their page may be hidden, so the page is shown, the
+    /// field at fault brought into view and focused, and then the reason beside the save button.
+    /// </summary>
+    private void ShowSettingsError(string message, Control field)
+    {
+        ContactStatus.Text = message;
+        ShowSection(true);
+        field.BringIntoView();
+        field.Focus();
+        ContactStatus.BringIntoView();
     }
 
     private void RefreshBackupDrivesButton_Click(object sender, RoutedEventArgs e)

@@ -14,6 +14,10 @@ public partial class PreviewWindow : Window
     /// Set once the PDF has finished loading in the viewer; printing waits for it.
     /// </summary>
     bool _loaded;
+    /// <summary>
+    /// Set on close, when the viewer is disposed, possibly while it is still starting.
+    /// </summary>
+    bool _closed;
 
     /// <summary>
     /// The path of the last saved copy; null until the user saves.
@@ -77,6 +81,9 @@ public partial class PreviewWindow : Window
             NoPreviewText.Visibility = Visibility.Visible;
             return;
         }
+        // A window closed while the viewer was starting has disposed it, and simply stays closed.
+        catch (Exception) when (_closed) { return; }
+        if (_closed) return;
         Viewer.NavigationCompleted += (_, args) => _loaded = args.IsSuccess;
         Viewer.Source = new Uri(_pdfPath);
     }
@@ -84,7 +91,11 @@ public partial class PreviewWindow : Window
     /// <summary>
     /// The viewer is released on close so that the caller can delete the temporary PDF.
     /// </summary>
-    void Window_Closed(object? sender, EventArgs e) => Viewer.Dispose();
+    void Window_Closed(object? sender, EventArgs e)
+    {
+        _closed = true;
+        Viewer.Dispose();
+    }
 
     void PrintButton_Click(object sender, RoutedEventArgs e)
     {

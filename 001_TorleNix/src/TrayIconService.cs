@@ -8,6 +8,8 @@ namespace TorleNix;
 public sealed class TrayIconService : IDisposable
 {
     private readonly System.Windows.Forms.NotifyIcon _notifyIcon;
+    private readonly System.Windows.Forms.ToolStripItem _openItem;
+    private readonly System.Windows.Forms.ToolStripItem _exitItem;
 
     public TrayIconService(MainWindow window)
     {
@@ -15,8 +17,9 @@ public sealed class TrayIconService : IDisposable
         // points at. It is read first, so a missing file throws before anything else is created.
         System.Drawing.Icon? icon = System.Drawing.Icon.ExtractAssociatedIcon(Path.Combine(AppContext.BaseDirectory, "TorleNix.exe"));
         var menu = new System.Windows.Forms.ContextMenuStrip();
-        menu.Items.Add(I18n.T("trayOpen"), null, (_, _) => window.RestoreFromTray());
-        menu.Items.Add(I18n.T("trayExit"), null, (_, _) => window.ExitApplication());
+        _openItem = menu.Items.Add("", null, (_, _) => window.RestoreFromTray());
+        _exitItem = menu.Items.Add("", null, (_, _) => window.ExitApplication());
+        ApplyLanguage();
         _notifyIcon = new System.Windows.Forms.NotifyIcon
         {
             Icon = icon,
@@ -25,6 +28,15 @@ public sealed class TrayIconService : IDisposable
             Visible = true
         };
         _notifyIcon.DoubleClick += (_, _) => window.RestoreFromTray();
+    }
+
+    /// <summary>
+    /// The menu follows the window's language; the window calls this whenever it changes.
+    /// </summary>
+    public void ApplyLanguage()
+    {
+        _openItem.Text = I18n.T("trayOpen");
+        _exitItem.Text = I18n.T("trayExit");
     }
 
     public void Dispose()
