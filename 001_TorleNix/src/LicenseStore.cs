@@ -128,7 +128,9 @@ public static class LicenseStore
         }
         var check = LicenseProtocol.Verify(activationCode, LicenseProtocol.CurrentPcCode(),
             annualPublicKeyDer, DateOnly.FromDateTime(DateTime.Now));
-        if (!check.IsValid) return check;
+        // An emergency code for another PC fails the annual check by its first byte alone, so
+        // the emergency check's WrongPc is the answer then.
+        if (!check.IsValid) return emergency.Failure == LicenseFailure.WrongPc ? emergency : check;
         SaveCode(PathName, activationCode);
         return check;
     }

@@ -182,9 +182,16 @@ public sealed class KeygenLicenseManager
             var validation = await client.ValidateAsync(state.LicenseKey, fingerprint, cancellationToken);
             if (!validation.IsValid)
             {
-                // The denial is stored so that CheckLocal keeps reporting it offline.
-                _store.Write(state with { Denied = true, DenialCode = validation.Code });
-                return Denial(validation.Code, IsAnnualExpiry(validation.Code, validation.LicenseExpiresAt));
+                // The denial is stored so that CheckLocal keeps reporting it offline. A lapsed
+                // licence can come back as "VALID", so its expiry is stored as EXPIRED; a
+                // suspension keeps its own code.
+                var expired = IsAnnualExpiry(validation.Code, validation.LicenseExpiresAt);
+                _store.Write(state with
+                {
+                    Denied = true,
+                    DenialCode = expired && validation.Code != "SUSPENDED" ? "EXPIRED" : validation.Code
+                });
+                return Denial(validation.Code, expired);
             }
 
             var (certificate, cert) = await client.CheckOutAsync(state.LicenseKey, state.LicenseId, state.MachineId, fingerprint, cancellationToken);
