@@ -75,4 +75,11 @@ public class PdfTests
         using var pdf = Open(path);
         Assert.Equal(2, pdf.PageCount);
     }
+
+    [Fact]
+    public void UserGuide_ShipsInTheProgramFolder_WhereTheGuideButtonOpensIt()
+    {
+        using var guide = Open(Path.Combine(AppContext.BaseDirectory, "Guide", "Manuale-utente.pdf"));
+        Assert.InRange(guide.PageCount, 1, 2);
+    }
 }
