@@ -39,10 +39,10 @@ public static class PdfBuilder
         var pageCount = renderer.PdfDocument.PageCount;
         renderer.PdfDocument.Save(outputPath);
 
-        // Small invoices skip the boundary calculation and return an empty array. Only at more
-        // than 150 lines can a copy run past a single page, so only then are the first and last
-        // pages of each copy worked out.
-        if (invoice.Lines.Count <= 150)
+        // When every copy fits on one page, the boundary calculation is skipped and an empty array
+        // is returned. A few dozen goods lines already make a copy run past a single page, so then
+        // the first and last pages of each copy are worked out.
+        if (pageCount == options.DeclarationCopies + options.CmrCopies)
             return new PdfBuildResult(pageCount, Array.Empty<int>());
 
         // Two extra renders are made: one declaration copy alone, and one consignment note copy

@@ -30,10 +30,14 @@ public class PdfTests
         Assert.Equal(5, pdf.PageCount);
     }
 
-    [Fact]
-    public void LongInvoice_SuggestsEachCopysFirstAndLastPage_AndSelectionHoldsExactlyThose()
+    [Theory]
+    // A three-page declaration, then three CMR copies of three pages each.
+    [InlineData(400, 12, new[] { 1, 3, 4, 6, 7, 9, 10, 12 })]
+    // A few dozen lines: a one-page declaration, then three CMR copies of two pages each.
+    [InlineData(40, 7, new[] { 1, 2, 3, 4, 5, 6, 7 })]
+    public void CopiesOverAPage_SuggestEachCopysFirstAndLastPage_AndSelectionHoldsExactlyThose(int lineCount, int totalPages, int[] suggested)
     {
-        var lines = string.Concat(Enumerable.Range(1, 400).Select(i => InvoiceXml.Line.Of("Articolo " + i, "1")));
+        var lines = string.Concat(Enumerable.Range(1, lineCount).Select(i => InvoiceXml.Line.Of("Articolo " + i, "1")));
         var invoice = InvoiceXml.Parse(InvoiceXml.Xml(lines: lines))[0];
         string folder = TestProfile.NewFolder();
         string path = Path.Combine(folder, "out.pdf"), selectionPath = Path.Combine(folder, "print.pdf");
@@ -41,9 +45,8 @@ public class PdfTests
         var result = PdfBuilder.Build(invoice, Input(), Contacts, path, null, new PdfOptions(1, "en", false, 3));
         PdfPrintSelection.Create(path, selectionPath, result);
 
-        // A three-page declaration, then three CMR copies of three pages each.
-        Assert.Equal(12, result.TotalPages);
-        Assert.Equal([1, 3, 4, 6, 7, 9, 10, 12], result.SuggestedPrintPages);
+        Assert.Equal(totalPages, result.TotalPages);
+        Assert.Equal(suggested, result.SuggestedPrintPages);
         using var source = Open(path);
         using var selection = Open(selectionPath);
         Assert.Equal(result.SuggestedPrintPages.Select(page => Content(source.Pages[page - 1])),
