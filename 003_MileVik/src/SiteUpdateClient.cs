@@ -16,8 +16,8 @@ public sealed class SiteUpdateClient:IDisposable{
  private readonly HttpClient _http;private readonly bool _ownsHttp;private readonly Uri _manifestUri;private readonly string _publicKeyHex;
  public SiteUpdateClient(HttpClient? http=null,Uri? manifestUri=null,string? publicKeyHex=null){
   // Redirects are disabled so every request stays on the checked host; a caller-supplied client
-  // keeps its own handler settings.
-  _http=http??new HttpClient(new HttpClientHandler{AllowAutoRedirect=false,UseCookies=false});_ownsHttp=http is null;_http.Timeout=Timeout.InfiniteTimeSpan;
+  // keeps its own handler settings and timeout.
+  _http=http??new HttpClient(new HttpClientHandler{AllowAutoRedirect=false,UseCookies=false}){Timeout=Timeout.InfiniteTimeSpan};_ownsHttp=http is null;
   _manifestUri=manifestUri??new Uri(SiteUpdateProtocol.ManifestUrl);_publicKeyHex=publicKeyHex??SiteUpdateProtocol.PublicKeyHex;
   // Only the one fixed HTTPS index address is accepted, even when a caller passes its own URI.
   if(_manifestUri.Scheme!=Uri.UriSchemeHttps||_manifestUri.Host!="www.docs-updates.example"||_manifestUri.AbsolutePath!="/aggiornamenti/bradetor-docs-stable.json")throw new ArgumentException("Indirizzo dell'indice non autorizzato.",nameof(manifestUri));

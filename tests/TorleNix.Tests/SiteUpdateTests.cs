@@ -40,10 +40,17 @@ public class SiteUpdateTests
     }
 
     [Fact]
-    public async Task CheckAsync_NotFound_IsCatalogMissing()
+    public async Task CheckAsync_NotFound_IsCatalogMissing_AlsoThroughACallersUsedClient()
     {
         using var client = Client(HttpStatusCode.NotFound, []);
         Assert.Equal(SiteUpdateStatus.CatalogMissing, (await client.CheckAsync(new Version(1, 0, 0), default)).Status);
+
+        // A caller's shared client that has already sent a request keeps its own timeout.
+        using var shared = new HttpClient(new Handler(_ => new HttpResponseMessage(HttpStatusCode.NotFound))) { Timeout = TimeSpan.FromSeconds(30) };
+        await shared.GetAsync("https://www.docs-updates.example/");
+        using var sharing = new SiteUpdateClient(shared, publicKeyHex: KeyHex);
+        Assert.Equal(SiteUpdateStatus.CatalogMissing, (await sharing.CheckAsync(new Version(1, 0, 0), default)).Status);
+        Assert.Equal(TimeSpan.FromSeconds(30), shared.Timeout);
     }
 
     [Fact]
