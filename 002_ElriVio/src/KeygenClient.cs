@@ -159,12 +159,12 @@ public sealed class KeygenClient : IDisposable
     public async Task<KeygenUpdate?> FindUpdateAsync(string licenseKey, Version installedVersion, CancellationToken cancellationToken)
     {
         string path = "/releases?product=" + Uri.EscapeDataString(_product.ProductId) + "&channel=stable&status=PUBLISHED&limit=100";
-        using var response = await SendAsync(HttpMethod.Get, path, licenseKey, null, cancellationToken);
+        using var document = await SendAsync(HttpMethod.Get, path, licenseKey, null, cancellationToken);
         // The query is lazy and ordered newest first. The first release that has a matching
         // win-x64 .zip artifact is the one returned, and releases with no such artifact fall
         // through to older ones. Channel, status and product are checked again on each item, not
         // taken from the query string alone.
-        var releases = response.RootElement.GetProperty("data").EnumerateArray()
+        var releases = document.RootElement.GetProperty("data").EnumerateArray()
             .Where(r => r.GetProperty("type").GetString() == "releases" && KeygenCrypto.RelationshipId(r, "product") == _product.ProductId)
             .Select(r => new { Raw = r, Attributes = r.GetProperty("attributes") })
             .Where(r => r.Attributes.GetProperty("channel").GetString() == "stable" && r.Attributes.GetProperty("status").GetString() == "PUBLISHED")
@@ -229,7 +229,7 @@ public sealed class KeygenClient : IDisposable
             // Data goes to a .tmp file first. The final name only ever appears after size and
             // checksum have both passed.
             await using (var output = File.Create(temp)) { await using var input = await downloaded.Content.ReadAsStreamAsync(cancellationToken); await input.CopyToAsync(output, cancellationToken); }
-            var info = new FileInfo(temp); if (info.Length != update.FileSize) throw new KeygenException("Dimensione dell'aggiornamento diversa dal manifesto.", KeygenFailureKind.Security);
+            if (new FileInfo(temp).Length != update.FileSize) throw new KeygenException("Dimensione dell'aggiornamento diversa dal manifesto.", KeygenFailureKind.Security);
             if (!await FileChecksumMatchesAsync(update.Checksum, temp, cancellationToken)) throw new KeygenException("Checksum dell'aggiornamento non valido.", KeygenFailureKind.Security);
             // After the move the temp path no longer exists, so the finally block deletes only a
             // failed or partial download.
@@ -295,7 +295,9 @@ public sealed class KeygenClient : IDisposable
             byte[] bytes;
             try { bytes = await response.Content.ReadAsByteArrayAsync(cancellationToken); }
             catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException) { throw new KeygenException("Risposta Keygen interrotta.", KeygenFailureKind.Transport, ex); }
-            // A gateway/CDN 5xx has no Keygen-Signature header — raise typed Server kind BEFORE the missing-signature Configuration check so wrapper-activate() fallback goes to find-machine instead of aborting.
+            // A gateway or CDN 5xx carries no Keygen-Signature header. It is reported as Server
+            // before the missing-signature Configuration check below, so ActivateMachineAsync
+            // recovers through FindMachineAsync instead of failing.
             if (!response.Headers.Contains("Keygen-Signature") && (int)response.StatusCode >= 500)
                 throw new KeygenException($"Keygen HTTP {(int)response.StatusCode}.", KeygenFailureKind.Server);
             // An unsigned non-5xx error cannot be verified, so it is reported as a configuration

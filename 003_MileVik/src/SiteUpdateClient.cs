@@ -61,7 +61,7 @@ public sealed class SiteUpdateClient:IDisposable{
    await using var input=await response.Content.ReadAsStreamAsync(cancellationToken);
    await using(var output=new FileStream(temporary,FileMode.CreateNew,FileAccess.Write,FileShare.None,65536,FileOptions.Asynchronous)){
     using var hash=IncrementalHash.CreateHash(HashAlgorithmName.SHA256);var buffer=new byte[65536];long count=0;int read;
-    while((read=await input.ReadAsync(buffer,cancellationToken))>0){count+=read;if(count>metadata.Size||count>1_500_000_000)throw new CryptographicException("Download più grande dell'indice firmato.");
+    while((read=await input.ReadAsync(buffer,cancellationToken))>0){count+=read;if(count>metadata.Size||count>SiteUpdateProtocol.MaximumArchiveBytes)throw new CryptographicException("Download più grande dell'indice firmato.");
      // Progress is count divided by the signed size, so 500 of 1000 bytes reports 0.5.
      hash.AppendData(buffer,0,read);await output.WriteAsync(buffer.AsMemory(0,read),cancellationToken);progress?.Report((double)count/metadata.Size);
     }
