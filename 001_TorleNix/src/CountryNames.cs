@@ -22,23 +22,23 @@ public static class CountryNames
     };
 
     /// <summary>
-    /// The Italian name with includeCode (callers then print the code beside it), the English one
-    /// without; an unknown code is returned as it is.
+    /// The Italian name when italian is set (callers then print the code beside it), the English
+    /// one otherwise; an unknown code is returned as it is.
     /// </summary>
-    public static string ForCode(string code, bool includeCode) =>
-        Names.TryGetValue(code.Trim(), out var name) ? (includeCode ? name.Italian : name.English) : code;
+    public static string ForCode(string code, bool italian) =>
+        Names.TryGetValue(code.Trim(), out var name) ? (italian ? name.Italian : name.English) : code;
 
     /// <summary>
     /// Replaces the country code that ends a Party.Address: "…, Berlin, DE" becomes "…, Berlin,
-    /// Germania (DE)" with includeCode and "…, Berlin, Germany" without. An address that does not
-    /// end with a known code is returned unchanged.
+    /// Germania (DE)" when italian is set and "…, Berlin, Germany" otherwise. An address that does
+    /// not end with a known code is returned unchanged.
     /// </summary>
-    public static string ExpandAddress(string address, bool includeCode)
+    public static string ExpandAddress(string address, bool italian)
     {
         int comma = address.LastIndexOf(',');
         string code = address[(comma + 1)..].Trim();
         if (!Names.TryGetValue(code, out var name)) return address;
         string prefix = comma >= 0 ? address[..(comma + 1)] + " " : "";
-        return prefix + (includeCode ? name.Italian + " (" + code.ToUpperInvariant() + ")" : name.English);
+        return prefix + (italian ? name.Italian + " (" + code.ToUpperInvariant() + ")" : name.English);
     }
 }

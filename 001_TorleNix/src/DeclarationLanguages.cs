@@ -75,14 +75,14 @@ public static class DeclarationLanguages
             CultureInfo.InvariantCulture,
             template,
             invoice.Buyer.Name,
-            CountryNames.ExpandAddress(invoice.Buyer.Address, includeCode: false),
+            CountryNames.ExpandAddress(invoice.Buyer.Address, italian: false),
             invoice.Buyer.FullVat,
             invoice.Number,
             invoice.FormattedDate,
             invoice.Seller.Name,
-            CountryNames.ExpandAddress(input.PickupAddress, includeCode: false),
-            CountryNames.ExpandAddress(input.DeliveryAddress, includeCode: false),
-            $"{input.Plate} ({CountryNames.ForCode(input.VehicleCountryCode, includeCode: false)}, {input.VehicleCountryCode})",
+            CountryNames.ExpandAddress(input.PickupAddress, italian: false),
+            CountryNames.ExpandAddress(input.DeliveryAddress, italian: false),
+            $"{input.Plate} ({CountryNames.ForCode(input.VehicleCountryCode, italian: false)}, {input.VehicleCountryCode})",
             "__________");
         // The received-by line is built here rather than inside each template, so the label
         // follows the language while the buyer's name stays the same across all of them. A
