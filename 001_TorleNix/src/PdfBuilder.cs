@@ -48,9 +48,9 @@ public static class PdfBuilder
         // Two extra renders are made: one declaration copy alone, and one consignment note copy
         // alone. Each gives the page count of a single copy. The same invoice, input and
         // arrival-date flag are passed, so the layout matches the full document.
-        var canOnly = new PdfDocumentRenderer(true) { Document = CreateDocument(invoice, input, contacts, language, 1, 0, options.OmitArrivalDate) };
-        canOnly.RenderDocument();
-        var declarationPages = canOnly.PdfDocument.PageCount;
+        var declarationRenderer = new PdfDocumentRenderer(true) { Document = CreateDocument(invoice, input, contacts, language, 1, 0, options.OmitArrivalDate) };
+        declarationRenderer.RenderDocument();
+        var declarationPages = declarationRenderer.PdfDocument.PageCount;
         var cmrRenderer = new PdfDocumentRenderer(true) { Document = CreateDocument(invoice, input, contacts, language, 0, 1, options.OmitArrivalDate) };
         cmrRenderer.RenderDocument();
         var cmrPagesPerCopy = cmrRenderer.PdfDocument.PageCount;
@@ -391,7 +391,7 @@ public static class PdfBuilder
         dated.Format.SpaceAfter = Unit.FromPoint(0);
     }
 
-    private static void AddTitle(MigraDocCore.DocumentObjectModel.Section section, string it, string en)
+    private static void AddTitle(MigraDocCore.DocumentObjectModel.Section section, string it, string translated)
     {
         var paragraph = section.AddParagraph();
         paragraph.Format.SpaceAfter = Unit.FromPoint(2);
@@ -404,7 +404,7 @@ public static class PdfBuilder
         subtitle.Format.Font.Size = 11;
         subtitle.Format.Font.Name = "Noto Sans";
         subtitle.Format.Alignment = ParagraphAlignment.Center;
-        subtitle.AddText(en);
+        subtitle.AddText(translated);
     }
 
     private static void AddRight(MigraDocCore.DocumentObjectModel.Section section, string value)
@@ -452,13 +452,13 @@ public static class PdfBuilder
     private static void AddDeclarationNotes(MigraDocCore.DocumentObjectModel.Section section, SellerContacts contacts, DeclarationLanguage language, bool omitArrivalDate)
     {
         var it = "Apporre il timbro (se disponibile) e la firma alla presente dichiarazione soltanto dopo l'effettivo arrivo delle merci a destinazione. Dopo il ricevimento, inviare al cedente la dichiarazione sottoscritta e la lettera di vettura CMR con il campo 24 datato e firmato, utilizzando uno dei recapiti indicati sotto. In alternativa, se sono previsti altri acquisti a breve, consegnare i documenti a mano. " + (omitArrivalDate ? "Prima della firma, completare la data effettiva di arrivo nella dichiarazione e nel campo 24 del CMR." : "Se la data effettiva di arrivo non coincide con quella prestampata, correggerla nella dichiarazione e nel campo 24 prima della firma.");
-        var en = DeclarationLanguages.InstructionsFor(language, omitArrivalDate);
+        var translated = DeclarationLanguages.InstructionsFor(language, omitArrivalDate);
         var channelLength = contacts.DeliveryChannels.Sum(static channel => channel.Length);
         // The frame grows with the text. It starts at 4.15 cm, adds 0.42 cm for every 50 contact
         // characters beyond 70, and adds 0.45 cm for every 170 instruction characters beyond 370.
         // Example: 170 contact characters and 540 instruction characters give 4.15 + 0.84 + 0.45 =
         // 5.44 cm.
-        var height = 4.15 + Math.Max(0, channelLength - 70) / 50d * 0.42 + Math.Max(0, en.Length - 370) / 170d * 0.45;
+        var height = 4.15 + Math.Max(0, channelLength - 70) / 50d * 0.42 + Math.Max(0, translated.Length - 370) / 170d * 0.45;
         var contactReturn = string.Join("; ", contacts.DeliveryChannels.Select(BreakLongContact));
 
         var frame = section.AddTextFrame();
@@ -489,11 +489,11 @@ public static class PdfBuilder
         itText.Format.Font.Size = 7.1;
         itText.Format.Alignment = ParagraphAlignment.Justify;
         itText.Format.SpaceAfter = Unit.FromPoint(4);
-        var enText = frame.AddParagraph(en);
-        enText.Format.Font.Size = 7.1;
-        enText.Format.Font.Name = "Noto Sans";
-        enText.Format.Alignment = ParagraphAlignment.Justify;
-        enText.Format.SpaceAfter = Unit.FromPoint(4);
+        var translatedText = frame.AddParagraph(translated);
+        translatedText.Format.Font.Size = 7.1;
+        translatedText.Format.Font.Name = "Noto Sans";
+        translatedText.Format.Alignment = ParagraphAlignment.Justify;
+        translatedText.Format.SpaceAfter = Unit.FromPoint(4);
         var contactsText = frame.AddParagraph((language.Code == "en" ? "Recapiti per l'invio / Return contacts: " : "Recapiti per l'invio: ") + contactReturn);
         contactsText.Format.Font.Size = 7.1;
         contactsText.Format.Alignment = ParagraphAlignment.Justify;
