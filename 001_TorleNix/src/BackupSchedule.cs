@@ -29,10 +29,10 @@ public static class BackupSchedule
         DateOnly day = lastSuccessUtc is null
             ? DateOnly.FromDateTime(sinceLocal)
             : DateOnly.FromDateTime(sinceLocal).AddDays(settings.BackupIntervalDays);
-        DateTime second = day.ToDateTime(time);
+        DateTime dueSlot = day.ToDateTime(time);
         // If the first log came after that day's backup time, the first due slot is the next day.
-        if (lastSuccessUtc is null && second < sinceLocal) second = second.AddDays(1);
+        if (lastSuccessUtc is null && dueSlot < sinceLocal) dueSlot = dueSlot.AddDays(1);
         // Overdue means more than seven days past the due slot.
-        return now.ToLocalTime().DateTime > second.AddDays(7);
+        return now.ToLocalTime().DateTime > dueSlot.AddDays(7);
     }
 }

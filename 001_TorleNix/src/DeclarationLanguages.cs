@@ -112,14 +112,14 @@ public static class DeclarationLanguages
         // Keeping the text up to lastSentence + 1 retains the full stop that ends the previous
         // sentence and drops the space that follows it. This lets the English addition below begin
         // with its own leading space.
-        string withoutStamping = lastSentence >= 0
+        string withoutDateCorrection = lastSentence >= 0
             ? language.Instructions[..(lastSentence + 1)]
             : language.Instructions;
         // Only English receives a replacement sentence. Other languages simply lose the final
         // sentence, because no translated sentence about entering the arrival date exists here.
         return language.Code == "en"
-            ? withoutStamping + " Enter the actual arrival date in this declaration and box 24 before signing."
-            : withoutStamping;
+            ? withoutDateCorrection + " Enter the actual arrival date in this declaration and box 24 before signing."
+            : withoutDateCorrection;
     }
 
     // Declaration wording per language. {0} buyer name, {1} buyer address, {2} buyer VAT ID,
