@@ -35,7 +35,7 @@ public static class CustomerInformationBuilder
         renderer.PdfDocument.Save(outputPath);
     }
 
-    private static void AddPage(Document document, CustomerInformationText text, (string Section1, string Section2, string Section3) headings)
+    private static void AddPage(Document document, CustomerInformationText text, (string Purpose, string Check, string Return) headings)
     {
         // Each language gets its own section, so each starts on a new page with the declaration's
         // page setup.
@@ -52,7 +52,7 @@ public static class CustomerInformationBuilder
         title.Format.SpaceAfter = Unit.FromPoint(15);
         AddText(section, text.Intro);
         // The three paragraphs follow the order of the headings: purpose, check, return.
-        foreach (var (heading, body) in new[] { (headings.Section1, text.Purpose), (headings.Section2, text.Check), (headings.Section3, text.Return) })
+        foreach (var (heading, body) in new[] { (headings.Purpose, text.Purpose), (headings.Check, text.Check), (headings.Return, text.Return) })
         {
             var paragraph = section.AddParagraph(heading);
             paragraph.Format.Font.Size = 10.5;

@@ -166,13 +166,13 @@ public static class CustomerInformationTranslations
 
     /// <summary>
     /// Heading triple per language code, kept apart from Texts but keyed by the same codes with the
-    /// same case-insensitive comparer. Section1, Section2 and Section3 head the second, third and
-    /// fourth paragraphs of the matching CustomerInformationText. Any code added to Texts must be
-    /// added here as well. Codes is built only from Texts, so a code listed there but missing here
-    /// makes Headings throw for a language Get accepts. Both tables hold the same 24 codes today.
+    /// same case-insensitive comparer. Purpose, Check and Return head the matching paragraphs of
+    /// the CustomerInformationText. Any code added to Texts must be added here as well. Codes is
+    /// built only from Texts, so a code listed there but missing here makes Headings throw for a
+    /// language Get accepts. Both tables hold the same 24 codes today.
     /// Duplicate keys here are also overwritten silently rather than rejected.
     /// </summary>
-    private static readonly Dictionary<string, (string Section1, string Section2, string Section3)> SectionHeadings =
+    private static readonly Dictionary<string, (string Purpose, string Check, string Return)> SectionHeadings =
         new(StringComparer.OrdinalIgnoreCase)
         {
             ["it"] = ("Perché chiediamo questi documenti", "Prima della firma", "Restituzione"),
@@ -215,7 +215,7 @@ public static class CustomerInformationTranslations
     /// translation fails loudly instead of printing blank headings. A null code is rejected by
     /// Dictionary.TryGetValue with ArgumentNullException before this message is reached.
     /// </summary>
-    public static (string Section1, string Section2, string Section3) Headings(string code)
+    public static (string Purpose, string Check, string Return) Headings(string code)
         => SectionHeadings.TryGetValue(code, out var h)
             ? h
             : throw new ArgumentOutOfRangeException(nameof(code), "Intestazioni non disponibili.");

@@ -71,9 +71,8 @@ public static class InvoiceParser
             // of becoming 0.
             var payments = Children(body, "DatiPagamento").SelectMany(p => Children(p, "DettaglioPagamento")).Select(p =>
             {
-                decimal amount;
                 return new Payment(Text(p, "ModalitaPagamento"),
-                    decimal.TryParse(Text(p, "ImportoPagamento"), NumberStyles.Any, CultureInfo.InvariantCulture, out amount) ? amount : (decimal?)null);
+                    decimal.TryParse(Text(p, "ImportoPagamento"), NumberStyles.Any, CultureInfo.InvariantCulture, out var amount) ? amount : (decimal?)null);
             }).ToArray();
             invoices.Add(new Invoice
             {

@@ -35,8 +35,8 @@ public sealed class SellerContacts
 
     /// <summary>The filled contacts, each with its label, as the declaration prints them.</summary>
     public IReadOnlyList<string> DeliveryChannels =>
-        new[] { ("Email", Email), ("WhatsApp", WhatsApp), ("WeChat", WeChat) }
-            .Where(static channel => !string.IsNullOrWhiteSpace(channel.Item2))
-            .Select(static channel => channel.Item1 + ": " + channel.Item2.Trim())
+        new[] { (Label: "Email", Value: Email), (Label: "WhatsApp", Value: WhatsApp), (Label: "WeChat", Value: WeChat) }
+            .Where(static channel => !string.IsNullOrWhiteSpace(channel.Value))
+            .Select(static channel => channel.Label + ": " + channel.Value.Trim())
             .ToList();
 }
