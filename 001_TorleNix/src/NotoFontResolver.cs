@@ -12,8 +12,8 @@ internal sealed class NotoFontResolver : IFontResolver
     /// <summary>
     /// Each font file is read on first use and then kept in memory.
     /// </summary>
-    private static readonly Lazy<byte[]> Regular = new(() => ReadFont("NotoSansSC-Regular.ttf"));
-    private static readonly Lazy<byte[]> Bold = new(() => ReadFont("NotoSansSC-Bold.ttf"));
+    private static readonly Lazy<byte[]> ChineseRegular = new(() => ReadFont("NotoSansSC-Regular.ttf"));
+    private static readonly Lazy<byte[]> ChineseBold = new(() => ReadFont("NotoSansSC-Bold.ttf"));
     private static readonly Lazy<byte[]> EuropeanRegular = new(() => ReadFont("NotoSans-Regular.ttf"));
     private static readonly Lazy<byte[]> EuropeanBold = new(() => ReadFont("NotoSans-Bold.ttf"));
 
@@ -60,8 +60,8 @@ internal sealed class NotoFontResolver : IFontResolver
     /// </summary>
     public byte[]? GetFont(string faceName) => faceName switch
     {
-        "noto-sc-regular" => Regular.Value,
-        "noto-sc-bold" => Bold.Value,
+        "noto-sc-regular" => ChineseRegular.Value,
+        "noto-sc-bold" => ChineseBold.Value,
         "noto-eu-regular" => EuropeanRegular.Value,
         "noto-eu-bold" => EuropeanBold.Value,
         _ => PlatformFontResolver.GetFont(faceName)

@@ -27,19 +27,19 @@ public static class ViesService
         try{using var timeout=new CancellationTokenSource(TimeSpan.FromSeconds(18));using var request=new HttpRequestMessage(HttpMethod.Post,Endpoint){Content=new StringContent(soap,System.Text.Encoding.UTF8,"text/xml")};request.Headers.Add("SOAPAction","\"\"");using var res=await (transport??Client).SendAsync(request,HttpCompletionOption.ResponseHeadersRead,timeout.Token);statusCode=(int)res.StatusCode;serverDate=res.Headers.Date?.ToUniversalTime();responseXml=await res.Content.ReadAsStringAsync(timeout.Token);
         // A SOAP fault is checked before the HTTP status because the service reports faults with
         // an error status, so its faultstring is the more useful detail.
-        var settings=new XmlReaderSettings{DtdProcessing=DtdProcessing.Prohibit,XmlResolver=null,MaxCharactersInDocument=1_000_000};using var textReader=new StringReader(responseXml);using var reader=XmlReader.Create(textReader,settings);var doc=XDocument.Load(reader);var fault=doc.Descendants().FirstOrDefault(e=>e.Name.LocalName=="faultstring");if(!string.IsNullOrWhiteSpace(fault?.Value))return R(ViesStatus.Unavailable,"","","",fault.Value.Trim());
-        if(!res.IsSuccessStatusCode)return R(ViesStatus.Unavailable,"","","",$"HTTP {statusCode}: risposta VIES non riuscita.");
-        var body=doc.Descendants().FirstOrDefault(e=>e.Name.LocalName=="checkVatResponse");if(body==null)return R(ViesStatus.Unavailable,"","","","Risposta VIES non riconosciuta.");
+        var settings=new XmlReaderSettings{DtdProcessing=DtdProcessing.Prohibit,XmlResolver=null,MaxCharactersInDocument=1_000_000};using var textReader=new StringReader(responseXml);using var reader=XmlReader.Create(textReader,settings);var doc=XDocument.Load(reader);var fault=doc.Descendants().FirstOrDefault(e=>e.Name.LocalName=="faultstring");if(!string.IsNullOrWhiteSpace(fault?.Value))return Result(ViesStatus.Unavailable,"","","",fault.Value.Trim());
+        if(!res.IsSuccessStatusCode)return Result(ViesStatus.Unavailable,"","","",$"HTTP {statusCode}: risposta VIES non riuscita.");
+        var body=doc.Descendants().FirstOrDefault(e=>e.Name.LocalName=="checkVatResponse");if(body==null)return Result(ViesStatus.Unavailable,"","","","Risposta VIES non riconosciuta.");
         // A missing or unparsable valid element counts as Unavailable, never as Invalid.
-        if(!bool.TryParse((string?)body.Elements().FirstOrDefault(e=>e.Name.LocalName=="valid")??"",out var valid))return R(ViesStatus.Unavailable,"","","","Esito VIES non riconosciuto.");
-        return R(valid?ViesStatus.Valid:ViesStatus.Invalid,Value("requestDate"),Value("name"),Value("address"));
+        if(!bool.TryParse((string?)body.Elements().FirstOrDefault(e=>e.Name.LocalName=="valid")??"",out var valid))return Result(ViesStatus.Unavailable,"","","","Esito VIES non riconosciuto.");
+        return Result(valid?ViesStatus.Valid:ViesStatus.Invalid,Value("requestDate"),Value("name"),Value("address"));
         string Value(string key)=>(string?)body.Elements().FirstOrDefault(e=>e.Name.LocalName==key)??"";
         }
-        catch(Exception ex) when(ex is HttpRequestException or OperationCanceledException or IOException or XmlException or InvalidOperationException){return R(ViesStatus.Unavailable,"","","",ex.Message);}
+        catch(Exception ex) when(ex is HttpRequestException or OperationCanceledException or IOException or XmlException or InvalidOperationException){return Result(ViesStatus.Unavailable,"","","",ex.Message);}
         // Every outcome, including failures, carries evidence; the response hash stays empty when
         // no reply text was read.
-        ViesResult R(ViesStatus s,string r,string n,string a,string d="")
-        {var responseHash=responseXml.Length==0?"":Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(responseXml)));return new ViesResult(s,checkedAt,r,n,a,d){Evidence=new ViesExchangeEvidence(localRequestId,Endpoint,"POST","checkVat",checkedAt,DateTimeOffset.UtcNow,statusCode,serverDate,requestHash,responseHash,responseXml)};}
+        ViesResult Result(ViesStatus status,string requestDate,string name,string address,string detail="")
+        {var responseHash=responseXml.Length==0?"":Convert.ToHexString(SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(responseXml)));return new ViesResult(status,checkedAt,requestDate,name,address,detail){Evidence=new ViesExchangeEvidence(localRequestId,Endpoint,"POST","checkVat",checkedAt,DateTimeOffset.UtcNow,statusCode,serverDate,requestHash,responseHash,responseXml)};}
     }
     public static void Log(Invoice invoice,VatCheck vat,ViesResult result,string? path=null)=>ViesLogStore.Append(ViesLogStore.CreateEntry(invoice,vat,result),path);
 }
