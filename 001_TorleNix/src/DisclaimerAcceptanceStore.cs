@@ -22,8 +22,8 @@ public static class DisclaimerAcceptanceStore
     /// </summary>
     public static bool IsAcceptedFrom(string path)
     {
-        try{if(!File.Exists(path))return false;var d=JsonSerializer.Deserialize<DisclaimerAcceptance>(File.ReadAllText(path));
-            return d is not null&&d.Accepted&&d.AcceptedAtUtc>DateTimeOffset.UnixEpoch&&!string.IsNullOrWhiteSpace(d.TermsVersion);}
+        try{if(!File.Exists(path))return false;var acceptance=JsonSerializer.Deserialize<DisclaimerAcceptance>(File.ReadAllText(path));
+            return acceptance is not null&&acceptance.Accepted&&acceptance.AcceptedAtUtc>DateTimeOffset.UnixEpoch&&!string.IsNullOrWhiteSpace(acceptance.TermsVersion);}
         catch(Exception ex) when(ex is IOException||ex is UnauthorizedAccessException||ex is JsonException){return false;}
     }
     public static void Save()=>SaveTo(FilePath,DateTimeOffset.UtcNow);

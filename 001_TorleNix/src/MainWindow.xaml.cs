@@ -1009,7 +1009,6 @@ public partial class MainWindow : Window
                 return;
             }
 
-            ViesResult finalViesResult = viesResult;
             StatusText.Text = I18n.T("generating");
             string tempDir = Path.Combine(System.Environment.GetFolderPath(
                 System.Environment.SpecialFolder.LocalApplicationData), "BradeTor", "Docs", "Temp");
@@ -1041,7 +1040,7 @@ public partial class MainWindow : Window
                 try
                 {
                     DeclarationLogStore.Append(DeclarationLogStore.CreateEntry(
-                        _invoice, finalViesResult, correction, options.OmitArrivalDate, DateTimeOffset.Now));
+                        _invoice, viesResult, correction, options.OmitArrivalDate, DateTimeOffset.Now));
                 }
                 catch (Exception exception) when (exception is IOException or UnauthorizedAccessException
                     or InvalidDataException)
@@ -1283,7 +1282,7 @@ public partial class MainWindow : Window
         RemoteSupportUi.Launch(this);
     }
 
-    private void ReadDisclaimerButton_Click(object sender, RoutedEventArgs e)
+    private void ConditionsMenuItem_Click(object sender, RoutedEventArgs e)
     {
         new DisclaimerWindow(requireAcceptance: false) { Owner = this }.ShowDialog();
         // The disclaimer window can change the language, so the combo and texts are synced

@@ -95,12 +95,12 @@ public partial class ViesLogWindow : Window
 
     private void ExportButton_Click(object sender, RoutedEventArgs e)
     {
-        var d = new Microsoft.Win32.SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = "registro-verifiche-vies.csv" };
-        if (d.ShowDialog(this) != true)
+        var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "CSV (*.csv)|*.csv", FileName = "registro-verifiche-vies.csv" };
+        if (dialog.ShowDialog(this) != true)
             return;
         try
         {
-            ViesLogStore.ExportCsv(d.FileName, _entries);
+            ViesLogStore.ExportCsv(dialog.FileName, _entries);
             _ = MessageBox.Show(this, I18n.T("logExported"), I18n.T("viesLogTitle"), MessageBoxButton.OK, MessageBoxImage.Information);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Text.Json.JsonException)
