@@ -1116,7 +1116,7 @@ public partial class MainWindow : Window
         {
             Directory.CreateDirectory(tempDir);
             path = Path.Combine(tempDir, Guid.NewGuid().ToString("N") + "-cliente.pdf");
-            // The path is captured in a local so the lambda does not read the field that the
+            // The path is captured in a local so the lambda does not read the variable that the
             // finally block checks.
             string output = path;
             await Task.Run(() => CustomerInformationBuilder.Build(code, output));

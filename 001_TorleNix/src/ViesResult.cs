@@ -1,7 +1,3 @@
-using System.Net;
-using System.Net.Http;
-using System.Xml.Schema;
-
 namespace TorleNix;
 
 public sealed record ViesResult(
